@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
@@ -47,7 +46,7 @@ namespace CyveNor.Arabic.Controls
         {
             if (ApplicationGlobals.IsDarkTheme)
             {
-                BtnBrush = new SolidColorBrush(Color.FromArgb(255, 0x3f, 0x3f, 0x3f));
+                BtnBrush = new SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 0x3f, 0x3f, 0x3f));
             }
             else
             {

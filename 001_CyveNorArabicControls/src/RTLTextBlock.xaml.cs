@@ -17,13 +17,13 @@ namespace CyveNor.Arabic.Controls {
 		}
 
 		public static readonly DependencyProperty FlowDirectionProperty =
-			DependencyProperty.Register ("FlowDirection", typeof (FlowDirection), typeof (RTLTextBlock), new PropertyMetadata (FlowDirection.RTL, OnFlowDirectionPropertyChanged));
+			DependencyProperty.Register ("FlowDirection", typeof (FlowDirection), typeof (RTLTextBlock), new PropertyMetadata (FlowDirection.RightToLeft, OnFlowDirectionPropertyChanged));
 
 		// Depenedency Property Changed Callback.
 		private static void OnFlowDirectionPropertyChanged (DependencyObject d, DependencyPropertyChangedEventArgs e) {
 			RTLTextBlock control = d as RTLTextBlock;
 			foreach (TextBlock textBlock in control.textBlocks) {
-				if ((FlowDirection)e.NewValue == FlowDirection.RTL) {
+				if ((FlowDirection)e.NewValue == FlowDirection.RightToLeft) {
 					textBlock.TextAlignment = TextAlignment.Right;
 				}
 				else {
@@ -115,7 +115,7 @@ namespace CyveNor.Arabic.Controls {
 			currentTextBlockIdx++;
 			if (currentTextBlockIdx >= textBlocks.Count) {
 				var currentTextBlock = new TextBlock ();
-				if (FlowDirection == FlowDirection.RTL) {
+				if (FlowDirection == FlowDirection.RightToLeft) {
 					currentTextBlock.TextAlignment = TextAlignment.Right;
 				}
 				else {
@@ -216,7 +216,7 @@ namespace CyveNor.Arabic.Controls {
 			StringBuilder displayStringBuilder = new StringBuilder ();
 
 			AddTextBlock ();
-			while ((word = StringHelper.GetNextWord (line, startIndex, ref nextStartIndex)) != null) {
+			while ((word = StringHelper.GetNextWord (line, startIndex, out nextStartIndex)) != null) {
 				bool isNewParagraphStart = false;
 				if (word.EndsWith ("\r")) {
 					word = word.Substring (0, word.Length - 1);
@@ -224,7 +224,7 @@ namespace CyveNor.Arabic.Controls {
 				}
 				displayStringBuilder.Append (word);
 
-				string displayText = FlowDirection == FlowDirection.RTL ? StringHelper.ReverseString (displayStringBuilder.ToString ()) : displayStringBuilder.ToString ();
+				string displayText = FlowDirection == FlowDirection.RightToLeft ? StringHelper.ReverseString (displayStringBuilder.ToString ()) : displayStringBuilder.ToString ();
 				CurrentTextBlock.Text = displayText;
 
 				// ActualWidth is read right after setting Text, so each appended word is measured

@@ -18,6 +18,9 @@ namespace CyveNor.Arabic.Utils
     {        
         private List<Character> chars;
 
+        [XmlElement("Character")]
+        public List<Character> Characters { get { return chars; } }
+
         /// <summary>
         /// Loads the joining tables before any Character is made through this class.
         /// </summary>

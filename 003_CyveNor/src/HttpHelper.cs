@@ -4,6 +4,7 @@ using System.IO;
 using System.Xml.Linq;
 using System.Text;
 using System.Collections.Generic;
+using System.Web;
 
 namespace CyveNor
 {

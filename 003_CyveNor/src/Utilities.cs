@@ -358,6 +358,16 @@ namespace CyveNor
             { }
         }
 
+        public static TCollection Fill<TCollection, T>(this TCollection collection, IEnumerable<T> items) where TCollection : ICollection<T>
+        {
+            foreach (var item in items)
+            {
+                collection.Add(item);
+            }
+
+            return collection;
+        }
+
         public static void DoForEach<T>(this IEnumerable<T> source, Action<T> action)
         {
             foreach (var item in source)
@@ -569,7 +579,7 @@ namespace CyveNor
             return visible == Visibility.Visible ? Visibility.Collapsed : Visibility.Visible;
         }
 
-        public static bool IsInTrialMode(this INotifyPropertyChanged page)
+        public static bool IsInTrialMode(INotifyPropertyChanged page = null)
         {
             if (!inTrialMode.HasValue)
             {
@@ -893,6 +903,16 @@ namespace CyveNor
             {
                 handler(sender, args);
             }
+        }
+
+        public static void SafeRaise<T1, T2>(this EventHandler<DualParameterEventArgs<T1, T2>> handler, object sender, T1 parameter1, T2 parameter2)
+        {
+            SafeRaise(handler, sender, new DualParameterEventArgs<T1, T2>(parameter1, parameter2));
+        }
+
+        public static void SafeRaise<T1, T2, T3>(this EventHandler<TripleParameterEventArgs<T1, T2, T3>> handler, object sender, T1 parameter1, T2 parameter2, T3 parameter3)
+        {
+            SafeRaise(handler, sender, new TripleParameterEventArgs<T1, T2, T3>(parameter1, parameter2, parameter3));
         }
 
         public static void SaveState(this IPersistableViewModel persistableViewModel, IDictionary<string, object> dictionary)

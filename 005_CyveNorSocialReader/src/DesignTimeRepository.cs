@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;
 using CyveNor.Interfaces;
-using CyveNor.Core;
 using System.Linq;
 using CyveNor.SocialReader.Lists;
 namespace CyveNor.SocialReader

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CyveNor.Core;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;

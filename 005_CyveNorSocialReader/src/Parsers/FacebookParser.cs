@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization.Json;
-using CyveNor.Core;
+using System.Web;
 using CyveNor.SocialReader;
 namespace CyveNor.SocialReader.Parsers
 {

@@ -78,7 +78,8 @@ namespace CyveNor.SocialReader.Parsers
                                      Title = string.IsNullOrEmpty(title) ? description : isArabic + title,
                                      Description = description,
                                      TimeStamp = BaseParser.SafeParse(timeStamp),
-                                     Author = Utilities.SafeElementValue(entry, ns.GetName("author"))
+                                     Author = Utilities.SafeElementValue(entry, ns.GetName("author")),
+                                     Enclosures = ParseEnclosures(entry)
                                  }
                                  select local;
 

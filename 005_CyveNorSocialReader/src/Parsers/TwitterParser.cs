@@ -5,6 +5,7 @@ namespace CyveNor.SocialReader.Parsers
   using System.IO;
   using System.Linq;
   using System.Xml.Linq;
+  using System.Web;
 
   public class TwitterParser<TSocialActivity> : BaseParser where TSocialActivity : SocialActivity, new()
   {
@@ -36,9 +37,16 @@ namespace CyveNor.SocialReader.Parsers
         }
       }
 
-      // Only the refresh and next links are stored; no activities are returned, so callers get
-      // null.
-      return null;
+      // After the refresh and next links are stored, each entry becomes a post.
+      return (from entry in root.Descendants(ns.GetName("entry"))
+              select new TSocialActivity
+              {
+                Id = Utilities.SafeElementValue(entry, ns.GetName("id")),
+                Url = Utilities.SafeAttributeValue(entry.Element(ns.GetName("link")), "href"),
+                TimeStamp = SafeParse(Utilities.SafeElementValue(entry, ns.GetName("published"))),
+                Author = TwitterAuthorFromAuthorString(Utilities.SafeElementValue(entry.Element(ns.GetName("author")), ns.GetName("name"))),
+                Description = TwitterContentDecode(Utilities.SafeElementValue(entry, ns.GetName("content")))
+              }).OfType<SocialActivity>();
     }
 
     private static string TwitterAuthorFromAuthorString(string authorString)

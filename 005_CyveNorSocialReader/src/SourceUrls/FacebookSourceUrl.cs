@@ -1,5 +1,4 @@
 using System;
-using CyveNor.Core;
 namespace CyveNor.SocialReader.SourceUrls
 {
 	public class FacebookSourceUrl : ISourceUrl

@@ -1,4 +1,3 @@
-using CyveNor.Core;
 namespace CyveNor.SocialReader.SourceUrls
 {
 	/// <summary>

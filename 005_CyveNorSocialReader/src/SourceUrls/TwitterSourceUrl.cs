@@ -1,3 +1,4 @@
+using System.Web;
 namespace CyveNor.SocialReader.SourceUrls
 {
   public class TwitterSourceUrl : ISourceUrl

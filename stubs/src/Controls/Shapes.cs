@@ -1,0 +1,23 @@
+// Stand-in for the Windows Phone 7 host (Silverlight): shapes, holding their properties (nothing is drawn).
+using System.Windows.Media;
+
+namespace System.Windows.Shapes
+{
+    public abstract class Shape : FrameworkElement
+    {
+        public static readonly DependencyProperty FillProperty =
+            DependencyProperty.Register("Fill", typeof(Brush), typeof(Shape), null);
+        public static readonly DependencyProperty StrokeProperty =
+            DependencyProperty.Register("Stroke", typeof(Brush), typeof(Shape), null);
+        public static readonly DependencyProperty StrokeThicknessProperty =
+            DependencyProperty.Register("StrokeThickness", typeof(double), typeof(Shape), new PropertyMetadata(1.0));
+
+        public Brush Fill { get { return (Brush)GetValue(FillProperty); } set { SetValue(FillProperty, value); } }
+        public Brush Stroke { get { return (Brush)GetValue(StrokeProperty); } set { SetValue(StrokeProperty, value); } }
+        public double StrokeThickness { get { return (double)GetValue(StrokeThicknessProperty); } set { SetValue(StrokeThicknessProperty, value); } }
+    }
+
+    public sealed class Rectangle : Shape
+    {
+    }
+}
