@@ -95,8 +95,8 @@ namespace CyveNor.ApplicationServices
             foreach (var file in Files)
             {
                 // This is the cut-off time; for example, with a 24-hour period, a file last
-                // downloaded within the past 24 hours is skipped.
-                var timeBetweenUpdates = DateTime.Now.AddHours(-file.UpdatePeriodInHours);
+                // downloaded within the past 24 hours is skipped; with -1, any download at all.
+                var timeBetweenUpdates = file.UpdatePeriodInHours == -1 ? DateTime.MinValue.AddTicks(1) : DateTime.Now.AddHours(-file.UpdatePeriodInHours);
 
                 // A file that has never been downloaded reads back as whatever default
                 // RetrieveSetting returns, which decides whether it passes the age check.

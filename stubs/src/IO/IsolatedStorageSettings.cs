@@ -24,7 +24,7 @@ namespace System.IO.IsolatedStorage
                 {
                     var settings = new IsolatedStorageSettings();
                     settings.Load();
-                    applicationSettings = settings;
+                    System.Threading.Interlocked.CompareExchange(ref applicationSettings, settings, null);
                 }
                 return applicationSettings;
             }
@@ -73,11 +73,12 @@ namespace System.IO.IsolatedStorage
                     root.Add(new XElement("Entry", new XAttribute("Key", pair.Key),
                         new XAttribute("Type", type.AssemblyQualifiedName), content.Root));
                 }
-            }
-            using (var store = Store)
-            using (var stream = store.OpenFile(FileName, FileMode.Create, FileAccess.Write))
-            {
-                root.Save(stream);
+                // Still under the lock, so saves from two threads never write the file at once.
+                using (var store = Store)
+                using (var stream = store.OpenFile(FileName, FileMode.Create, FileAccess.Write))
+                {
+                    root.Save(stream);
+                }
             }
         }
 
