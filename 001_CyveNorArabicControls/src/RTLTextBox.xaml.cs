@@ -213,6 +213,7 @@ namespace CyveNor.Arabic.Controls
 
         private static void OnTextPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
+            ((RTLTextBox)d).internalTextBlock.Text = (string)e.NewValue;
         }
 
 

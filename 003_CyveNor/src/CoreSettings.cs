@@ -36,10 +36,19 @@ namespace CyveNor
 
         public void LogException(Exception ex)
         {
+            WriteSetting(ExceptionMessageKey, ex.Message);
+            WriteSetting(ExceptionStackKey, ex.StackTrace);
         }
 
         public void LookForLoggedException()
         {
+            if (ValueExists(ExceptionMessageKey))
+            {
+                var body = RetrieveSetting<string>(ExceptionMessageKey) + Environment.NewLine + RetrieveSetting<string>(ExceptionStackKey);
+                ClearSetting(ExceptionMessageKey);
+                ClearSetting(ExceptionStackKey);
+                Utilities.LaunchEmailCompose(String.Empty, Utilities.ApplicationTitle + " error report", body);
+            }
         }
 
         /// <summary>

@@ -60,7 +60,11 @@ namespace System.Windows
         public Application()
         {
             if (Environment.GetEnvironmentVariable("ALSOFT_DRIVERS") == null)
+            {
                 Environment.SetEnvironmentVariable("ALSOFT_DRIVERS", "null");
+                // OpenAL reads the native environment, which .NET's copy does not reach on Unix.
+                if (!OperatingSystem.IsWindows()) setenv("ALSOFT_DRIVERS", "null", 0);
+            }
             Dispatcher.AdoptCurrentThread();
             Resources = new ResourceDictionary();
             Resources.Add("PhoneBackgroundBrush", new SolidColorBrush(Color.FromArgb(0xFF, 0x00, 0x00, 0x00)));
@@ -71,6 +75,9 @@ namespace System.Windows
             ApplicationLifetimeObjects = new List<object>();
             Current = this;
         }
+
+        [Runtime.InteropServices.DllImport("libc")]
+        private static extern int setenv(string name, string value, int overwrite);
 
         public static Application Current { get; private set; }
 
@@ -102,7 +109,8 @@ namespace System.Windows
             foreach (var aware in ApplicationLifetimeObjects.OfType<IApplicationLifetimeAware>()) aware.Started();
         }
 
-        /// <summary>Host side: stops the lifetime objects and raises Exit as the phone does when the app closes.</summary>
+        /// <summary>Host side: stops the lifetime objects, raises Exit and saves the application settings,
+        /// as the phone does when the app closes.</summary>
         public void Stop()
         {
             foreach (var aware in ApplicationLifetimeObjects.OfType<IApplicationLifetimeAware>()) aware.Exiting();
@@ -110,6 +118,7 @@ namespace System.Windows
             foreach (var aware in ApplicationLifetimeObjects.OfType<IApplicationLifetimeAware>()) aware.Exited();
             var handler = Exit;
             if (handler != null) handler(this, EventArgs.Empty);
+            System.IO.IsolatedStorage.IsolatedStorageSettings.ApplicationSettings.Save();
         }
 
         /// <summary>A file beside the app, for a relative URI; null when there is none.</summary>

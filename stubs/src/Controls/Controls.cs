@@ -263,12 +263,12 @@ namespace System.Windows.Controls
         public TextWrapping TextWrapping { get { return (TextWrapping)GetValue(TextWrappingProperty); } set { SetValue(TextWrappingProperty, value); } }
         public InlineCollection Inlines { get { return inlines ?? (inlines = new InlineCollection()); } }
 
-        /// <summary>The text measured by a plain per-character advance, or the set width.</summary>
+        /// <summary>The text measured by a plain per-character advance, whatever the set width: the
+        /// phone's TextBlock reports its text's width as soon as Text is set.</summary>
         public override double ActualWidth
         {
             get
             {
-                if (!double.IsNaN(Width)) return Width;
                 var text = Text ?? string.Empty;
                 return text.Length * FontSize * CharacterAdvance;
             }
@@ -306,8 +306,62 @@ namespace System.Windows.Controls
 
     public class ItemsControl : Control
     {
-        private readonly ObservableCollection<object> items = new ObservableCollection<object>();
+        private readonly ObservableCollection<object> items;
+
+        public ItemsControl()
+        {
+            items = new ItemCollection(this);
+        }
 
         public ObservableCollection<object> Items { get { return items; } }
+
+        internal override IEnumerable<FrameworkElement> LogicalChildren
+        {
+            get
+            {
+                foreach (var item in items)
+                {
+                    var element = item as FrameworkElement;
+                    if (element != null) yield return element;
+                }
+            }
+        }
+
+        /// <summary>Items: adding or removing an element hooks it into or out of the tree.</summary>
+        private sealed class ItemCollection : ObservableCollection<object>
+        {
+            private readonly ItemsControl owner;
+
+            internal ItemCollection(ItemsControl owner)
+            {
+                this.owner = owner;
+            }
+
+            protected override void InsertItem(int index, object item)
+            {
+                owner.AddLogicalChild(item as FrameworkElement);
+                base.InsertItem(index, item);
+            }
+
+            protected override void SetItem(int index, object item)
+            {
+                if (this[index] == item) return;
+                owner.AddLogicalChild(item as FrameworkElement);
+                owner.RemoveLogicalChild(this[index] as FrameworkElement);
+                base.SetItem(index, item);
+            }
+
+            protected override void RemoveItem(int index)
+            {
+                owner.RemoveLogicalChild(this[index] as FrameworkElement);
+                base.RemoveItem(index);
+            }
+
+            protected override void ClearItems()
+            {
+                foreach (var item in this) owner.RemoveLogicalChild(item as FrameworkElement);
+                base.ClearItems();
+            }
+        }
     }
 }

@@ -197,6 +197,21 @@ namespace System.Windows
                 object found;
                 if (element.NameScope != null && element.NameScope.TryGetValue(name, out found)) return found;
             }
+            return FindInTree(name);
+        }
+
+        /// <summary>Names set in code (an element's Name; a resource's key, which x:Name also sets)
+        /// join the namescope of the tree they are in: this element and the elements it holds.</summary>
+        private object FindInTree(string name)
+        {
+            if (string.IsNullOrEmpty(name)) return null;
+            if (Name == name) return this;
+            if (resources != null && resources.Contains(name)) return resources[name];
+            foreach (var child in LogicalChildren)
+            {
+                var found = child.FindInTree(name);
+                if (found != null) return found;
+            }
             return null;
         }
 
@@ -265,7 +280,19 @@ namespace System.Windows
 
         internal void RemoveLogicalChild(FrameworkElement child)
         {
-            if (child != null && child.Parent == this) child.Parent = null;
+            if (child != null && child.Parent == this)
+            {
+                child.Parent = null;
+                child.Unload();
+            }
+        }
+
+        /// <summary>Leaves the shown tree, so joining it again raises Loaded again.</summary>
+        internal void Unload()
+        {
+            if (!IsLoaded) return;
+            IsLoaded = false;
+            foreach (var child in LogicalChildren) child.Unload();
         }
 
         /// <summary>Joins the shown tree: Loaded is raised through the dispatcher, as after a layout pass.</summary>
