@@ -87,7 +87,7 @@ namespace CyveNor.Tests
 
         private double CursorX { get { return ((TranslateTransform)box.FindName("cursorPositionTransform")).X; } }
 
-        private Canvas Canvas { get { return (Canvas)keyboard.FindName("canvas"); } }
+        private Canvas KeyCanvas { get { return (Canvas)keyboard.FindName("canvas"); } }
 
         [Fact]
         public void TappedKeysTypeShapedArabicRightToLeftWithTheCursorAfterThem()
@@ -95,13 +95,17 @@ namespace CyveNor.Tests
             double start = CursorX;
             Tap(Beh);
             Tap(Yeh);
+            // Leaving the box and coming back keeps the typed letters joining.
+            box.Defocus();
+            box.FocusText();
 
             // The enlarged preview stands over the pressed key (second row, seventh key) while it is down.
-            var preview = Canvas.Children.OfType<Key>().Single();
+            var preview = KeyCanvas.Children.OfType<Key>().Single();
             var button = Press(Teh);
             Assert.Equal(1, preview.Opacity);
             Assert.Equal(Teh, ((KeyboardKey)preview.DataContext).PlatformkeyCode);
             Assert.Equal(40, KeyOf(Teh).Width);
+            Assert.Equal(26, ((TextBlock)KeyOf(Teh).FindName("textBlock")).FontSize);
             Assert.Equal(6 * 40 - 40 * 0.3, Canvas.GetLeft(preview), 6);
             Assert.Equal(72 - 72 - 72 * 0.1, Canvas.GetTop(preview), 6);
             Release(button);
@@ -171,9 +175,9 @@ namespace CyveNor.Tests
         [Fact]
         public void ShowHideAndDismissSlideTheKeyboardAndATapOnTheTextBoxOpensIt()
         {
-            var slide = (TranslateTransform)Canvas.RenderTransform;
+            var slide = (TranslateTransform)KeyCanvas.RenderTransform;
             Assert.Equal(4 * 72, keyboard.Height);
-            Assert.Same(SIP.Instance.KeyboardBgBrush, Canvas.Background);
+            Assert.Same(SIP.Instance.KeyboardBgBrush, KeyCanvas.Background);
 
             keyboard.Show();
             Assert.True(SIP.Instance.Visible);
@@ -252,7 +256,7 @@ namespace CyveNor.Tests
             block.Text = "aaaaa bbbbb ccccc ddddd\reeeee";
 
             var lines = ((StackPanel)((Grid)block.Content).Children[0]).Children.Cast<TextBlock>().Select(t => t.Text).ToArray();
-            Assert.Equal(new[] { "ccccc bbbbb aaaaa", "ddddd", "eeeee" }, lines.Select(l => l.Trim()).ToArray());
+            Assert.Equal(new[] { "ccccc bbbbb aaaaa", "ddddd", "eeeee" }, lines);
         }
 
         [Fact]

@@ -245,7 +245,7 @@ namespace CyveNor.Arabic.Controls
         {
             // The shown text is rebuilt from the stored text, and then the cursor follows the new
             // width.
-            internalTextBlock.Text = internalTextBlock.InternalText.DisplayText;
+            internalTextBlock.Text = internalTextBlock.InternalText.Text;
             cursorPositionTransform.X = CursorStartPositionX + direction *
                 internalTextBlock.CurrentTextBlock.ActualWidth;
         }

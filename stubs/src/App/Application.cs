@@ -76,7 +76,7 @@ namespace System.Windows
             Current = this;
         }
 
-        [Runtime.InteropServices.DllImport("libc")]
+        [System.Runtime.InteropServices.DllImport("libc")]
         private static extern int setenv(string name, string value, int overwrite);
 
         public static Application Current { get; private set; }
