@@ -3,7 +3,11 @@
 // types TEXT on the Arabic on-screen keyboard into a right-to-left text box.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using CyveNor.Arabic.Controls;
 using CyveNor.SocialReader;
 using Microsoft.Phone.Controls;
 
@@ -63,9 +67,44 @@ namespace FeedReader
 
         private static void TypeOnKeyboard(PhoneApplicationFrame frame, string text)
         {
+            // The app's page: a right-to-left text box over the on-screen keyboard.
+            var keyboard = new Keyboard();
+            keyboard.InitializeKeyboard();
+            keyboard.FirstInitialize();
+            var box = new RTLTextBox { Width = 480, Height = 100 };
+            box.SetKeyboard(keyboard);
+            var page = new Grid();
+            page.Children.Add(box);
+            page.Children.Add(keyboard);
+            frame.Content = page;
+            Pump(null);
+            box.FocusText();
+
+            // The phone's part: a finger taps, for each character, the key of the shown layout that types it.
+            var rows = (StackPanel)keyboard.FindName("stackPanel");
+            foreach (char character in text)
+            {
+                var key = rows.Children.Cast<StackPanel>().SelectMany(row => row.Children.Cast<Key>())
+                    .FirstOrDefault(k => ((KeyboardKey)k.DataContext).PlatformkeyCode == character);
+                if (key == null)
+                {
+                    Console.Error.WriteLine("No key on the keyboard's first page types U+{0:X4}.", (int)character);
+                    continue;
+                }
+
+                var button = (UIElement)key.FindName("button");
+                button.RaiseMouseEnter();
+                Touch.ReportFrame(TouchAction.Up);
+                button.RaiseMouseLeave();
+                Pump(null);
+            }
+
+            var shown = (RTLTextBlock)box.FindName("internalTextBlock");
+            Console.WriteLine("typed: {0}", box.RawText);
+            Console.WriteLine("shown: {0}", shown.CurrentTextBlock.Text);
         }
 
-        /// <summary>The phone's UI thread: runs queued work until the condition holds.</summary>
+        /// <summary>The phone's UI thread: runs queued work until the condition holds, or until none is left.</summary>
         private static void Pump(Func<bool> condition)
         {
             Deployment.Current.Dispatcher.RunUntil(condition, TimeSpan.FromSeconds(30));
