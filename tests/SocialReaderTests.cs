@@ -41,10 +41,10 @@ namespace CyveNor.Tests
             return new SocialSource { Source = type, Id = id, Name = name ?? type };
         }
 
-        /// <summary>A Facebook or Twitter source, downloaded from the refresh link kept for it.</summary>
+        /// <summary>A Facebook or Twitter source, downloaded from the refresh link kept for its type and id.</summary>
         private static SocialSource Linked(LoopbackServer server, string type, string path)
         {
-            var source = Source(type, "test" + type);
+            var source = Source(type, "wp7");
             ReaderSettings.Instance.WriteRefreshLink(source, server.Url(path));
             return source;
         }
@@ -222,7 +222,6 @@ namespace CyveNor.Tests
             var post = repository.Activities.Single();
             Assert.Equal((Visibility.Collapsed, Visibility.Visible, Visibility.Collapsed),
                 (post.FullFunctionalityVisibility, post.LimitedFunctionalityVisibility, post.TrialModeOverVisibility));
-            Assert.Equal(ReaderSettings.Instance.RetrieveFirstRun(), repository.FirstRun);
 
             var days = (DateTime.Now - repository.FirstRun).Days + 1;
             foreach (var mode in new[] {
@@ -243,7 +242,11 @@ namespace CyveNor.Tests
             try
             {
                 Licence(false);
-                Assert.Equal("full", Mode(repository));
+                var paid = new RunTimeRepository { Configuration = configuration };
+                Assert.True(TestHost.PumpUntil(() => paid.CachedActivitiesLoaded));
+                Assert.Equal(repository.FirstRun, paid.FirstRun);
+                Assert.Equal("full", Mode(paid));
+                Assert.Equal(Visibility.Collapsed, paid.Activities.Single().LimitedFunctionalityVisibility);
             }
             finally
             {

@@ -79,7 +79,7 @@ namespace CyveNor.SocialReader.Parsers
                                      Description = description,
                                      TimeStamp = BaseParser.SafeParse(timeStamp),
                                      Author = Utilities.SafeElementValue(entry, ns.GetName("author")),
-                                     Enclosures = null
+                                     Enclosures = ParseEnclosures(entry)
                                  }
                                  select local;
 
