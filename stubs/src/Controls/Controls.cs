@@ -10,25 +10,26 @@ namespace System.Windows.Controls
     public enum Orientation { Vertical, Horizontal }
     public enum ScrollBarVisibility { Disabled, Auto, Hidden, Visible }
 
-    /// <summary>Panel children: adding or replacing one hooks it into the tree.</summary>
-    public class UIElementCollection : Collection<UIElement>
+    /// <summary>Children or items of an element: adding, replacing or removing an element hooks it
+    /// into or out of the tree.</summary>
+    public class PresentationFrameworkCollection<T> : ObservableCollection<T>
     {
         private readonly FrameworkElement owner;
 
-        internal UIElementCollection(FrameworkElement owner)
+        internal PresentationFrameworkCollection(FrameworkElement owner)
         {
             this.owner = owner;
         }
 
-        protected override void InsertItem(int index, UIElement item)
+        protected override void InsertItem(int index, T item)
         {
             owner.AddLogicalChild(item as FrameworkElement);
             base.InsertItem(index, item);
         }
 
-        protected override void SetItem(int index, UIElement item)
+        protected override void SetItem(int index, T item)
         {
-            if (this[index] == item) return;
+            if (Equals(this[index], item)) return;
             owner.AddLogicalChild(item as FrameworkElement);
             owner.RemoveLogicalChild(this[index] as FrameworkElement);
             base.SetItem(index, item);
@@ -45,6 +46,16 @@ namespace System.Windows.Controls
             foreach (var item in this) owner.RemoveLogicalChild(item as FrameworkElement);
             base.ClearItems();
         }
+    }
+
+    public sealed class UIElementCollection : PresentationFrameworkCollection<UIElement>
+    {
+        internal UIElementCollection(FrameworkElement owner) : base(owner) { }
+    }
+
+    public sealed class ItemCollection : PresentationFrameworkCollection<object>
+    {
+        internal ItemCollection(FrameworkElement owner) : base(owner) { }
     }
 
     public class Control : FrameworkElement
@@ -306,14 +317,14 @@ namespace System.Windows.Controls
 
     public class ItemsControl : Control
     {
-        private readonly ObservableCollection<object> items;
+        private readonly ItemCollection items;
 
         public ItemsControl()
         {
             items = new ItemCollection(this);
         }
 
-        public ObservableCollection<object> Items { get { return items; } }
+        public ItemCollection Items { get { return items; } }
 
         internal override IEnumerable<FrameworkElement> LogicalChildren
         {
@@ -324,43 +335,6 @@ namespace System.Windows.Controls
                     var element = item as FrameworkElement;
                     if (element != null) yield return element;
                 }
-            }
-        }
-
-        /// <summary>Items: adding or removing an element hooks it into or out of the tree.</summary>
-        private sealed class ItemCollection : ObservableCollection<object>
-        {
-            private readonly ItemsControl owner;
-
-            internal ItemCollection(ItemsControl owner)
-            {
-                this.owner = owner;
-            }
-
-            protected override void InsertItem(int index, object item)
-            {
-                owner.AddLogicalChild(item as FrameworkElement);
-                base.InsertItem(index, item);
-            }
-
-            protected override void SetItem(int index, object item)
-            {
-                if (this[index] == item) return;
-                owner.AddLogicalChild(item as FrameworkElement);
-                owner.RemoveLogicalChild(this[index] as FrameworkElement);
-                base.SetItem(index, item);
-            }
-
-            protected override void RemoveItem(int index)
-            {
-                owner.RemoveLogicalChild(this[index] as FrameworkElement);
-                base.RemoveItem(index);
-            }
-
-            protected override void ClearItems()
-            {
-                foreach (var item in this) owner.RemoveLogicalChild(item as FrameworkElement);
-                base.ClearItems();
             }
         }
     }
