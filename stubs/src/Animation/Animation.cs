@@ -11,9 +11,8 @@ namespace System.Windows
 {
     public struct Duration
     {
-        public Duration(TimeSpan timeSpan) : this() { TimeSpan = timeSpan; HasTimeSpan = true; }
+        public Duration(TimeSpan timeSpan) : this() { TimeSpan = timeSpan; }
         public TimeSpan TimeSpan { get; private set; }
-        public bool HasTimeSpan { get; private set; }
     }
 }
 

@@ -11,28 +11,23 @@ using System.Windows.Threading;
 
 namespace System.Windows
 {
-    public class ResourceDictionary : IEnumerable
+    public class ResourceDictionary
     {
         private readonly Dictionary<object, object> items = new Dictionary<object, object>();
 
         public void Add(object key, object value) { items.Add(key, value); }
         public bool Contains(object key) { return items.ContainsKey(key); }
-        public void Remove(object key) { items.Remove(key); }
-        public int Count { get { return items.Count; } }
 
         public object this[object key]
         {
             get { object value; return items.TryGetValue(key, out value) ? value : null; }
             set { items[key] = value; }
         }
-
-        public IEnumerator GetEnumerator() { return items.GetEnumerator(); }
     }
 
     public class ApplicationServiceContext
     {
         internal ApplicationServiceContext() { }
-        public Dictionary<string, string> ApplicationInitParams { get { return new Dictionary<string, string>(); } }
     }
 
     public interface IApplicationService
@@ -81,7 +76,7 @@ namespace System.Windows
 
         public static Application Current { get; private set; }
 
-        public ResourceDictionary Resources { get; set; }
+        public ResourceDictionary Resources { get; private set; }
 
         public IList ApplicationLifetimeObjects { get; private set; }
 
@@ -127,7 +122,7 @@ namespace System.Windows
             if (uriResource == null) throw new ArgumentNullException("uriResource");
             if (uriResource.IsAbsoluteUri) throw new ArgumentException("The URI must be relative.");
             var path = Path.Combine(AppContext.BaseDirectory, uriResource.OriginalString.TrimStart('/'));
-            return File.Exists(path) ? new StreamResourceInfo(File.OpenRead(path), null) : null;
+            return File.Exists(path) ? new StreamResourceInfo(File.OpenRead(path)) : null;
         }
 
         /// <summary>Loads the component's XAML, embedded in its assembly, into it.</summary>
@@ -149,13 +144,11 @@ namespace System.Windows.Resources
 {
     public class StreamResourceInfo
     {
-        public StreamResourceInfo(Stream stream, string contentType)
+        public StreamResourceInfo(Stream stream)
         {
             Stream = stream;
-            ContentType = contentType;
         }
         public Stream Stream { get; private set; }
-        public string ContentType { get; private set; }
     }
 }
 

@@ -64,8 +64,6 @@ namespace System.Windows.Controls
             DependencyProperty.Register("Foreground", typeof(Brush), typeof(Control), null);
         public static readonly DependencyProperty BackgroundProperty =
             DependencyProperty.Register("Background", typeof(Brush), typeof(Control), null);
-        public static readonly DependencyProperty BorderBrushProperty =
-            DependencyProperty.Register("BorderBrush", typeof(Brush), typeof(Control), null);
         public static readonly DependencyProperty BorderThicknessProperty =
             DependencyProperty.Register("BorderThickness", typeof(Thickness), typeof(Control), null);
         public static readonly DependencyProperty FontSizeProperty =
@@ -75,7 +73,6 @@ namespace System.Windows.Controls
 
         public Brush Foreground { get { return (Brush)GetValue(ForegroundProperty); } set { SetValue(ForegroundProperty, value); } }
         public Brush Background { get { return (Brush)GetValue(BackgroundProperty); } set { SetValue(BackgroundProperty, value); } }
-        public Brush BorderBrush { get { return (Brush)GetValue(BorderBrushProperty); } set { SetValue(BorderBrushProperty, value); } }
         public Thickness BorderThickness { get { return (Thickness)GetValue(BorderThicknessProperty); } set { SetValue(BorderThicknessProperty, value); } }
         public double FontSize { get { return (double)GetValue(FontSizeProperty); } set { SetValue(FontSizeProperty, value); } }
         public bool IsEnabled { get { return (bool)GetValue(IsEnabledProperty); } set { SetValue(IsEnabledProperty, value); } }
@@ -260,8 +257,6 @@ namespace System.Windows.Controls
             DependencyProperty.Register("Foreground", typeof(Brush), typeof(TextBlock), null);
         public static readonly DependencyProperty TextAlignmentProperty =
             DependencyProperty.Register("TextAlignment", typeof(TextAlignment), typeof(TextBlock), new PropertyMetadata(TextAlignment.Left));
-        public static readonly DependencyProperty TextWrappingProperty =
-            DependencyProperty.Register("TextWrapping", typeof(TextWrapping), typeof(TextBlock), new PropertyMetadata(TextWrapping.NoWrap));
 
         /// <summary>The plain per-character advance, as a share of the font size (there is no renderer).</summary>
         public const double CharacterAdvance = 0.5;
@@ -271,7 +266,6 @@ namespace System.Windows.Controls
         public double FontSize { get { return (double)GetValue(FontSizeProperty); } set { SetValue(FontSizeProperty, value); } }
         public Brush Foreground { get { return (Brush)GetValue(ForegroundProperty); } set { SetValue(ForegroundProperty, value); } }
         public TextAlignment TextAlignment { get { return (TextAlignment)GetValue(TextAlignmentProperty); } set { SetValue(TextAlignmentProperty, value); } }
-        public TextWrapping TextWrapping { get { return (TextWrapping)GetValue(TextWrappingProperty); } set { SetValue(TextWrappingProperty, value); } }
         public InlineCollection Inlines { get { return inlines ?? (inlines = new InlineCollection()); } }
 
         /// <summary>The text measured by a plain per-character advance, whatever the set width: the
@@ -295,8 +289,6 @@ namespace System.Windows.Controls
     {
         public static readonly DependencyProperty TextProperty =
             DependencyProperty.Register("Text", typeof(string), typeof(TextBox), new PropertyMetadata(string.Empty));
-
-        public string Text { get { return (string)GetValue(TextProperty); } set { SetValue(TextProperty, value); } }
     }
 
     public class Image : FrameworkElement

@@ -17,13 +17,9 @@ namespace System.Windows.Data
 
     public class Binding
     {
-        public Binding() : this(string.Empty) { }
-        public Binding(string path) { Path = new PropertyPath(path); Mode = BindingMode.OneWay; }
+        public Binding() { Path = new PropertyPath(string.Empty); Mode = BindingMode.OneWay; }
         public PropertyPath Path { get; set; }
         public BindingMode Mode { get; set; }
-        public object Source { get; set; }
-        public IValueConverter Converter { get; set; }
-        public object ConverterParameter { get; set; }
     }
 
     public class BindingExpression
@@ -44,7 +40,7 @@ namespace System.Windows.Data
 
         internal void Refresh()
         {
-            var newSource = binding.Source ?? target.DataContext;
+            var newSource = target.DataContext;
             if (!ReferenceEquals(newSource, source))
             {
                 Detach();
@@ -63,8 +59,6 @@ namespace System.Windows.Data
                 if (info == null) return;
                 value = info.GetValue(value, null);
             }
-            if (binding.Converter != null)
-                value = binding.Converter.Convert(value, property.PropertyType, binding.ConverterParameter, CultureInfo.CurrentCulture);
             target.SetValue(property, value);
         }
 
@@ -105,8 +99,6 @@ namespace System.Windows.Data
             if (owner == null || steps.Length == 0) return;
             var info = owner.GetType().GetProperty(steps[steps.Length - 1]);
             var value = target.GetValue(property);
-            if (binding.Converter != null)
-                value = binding.Converter.ConvertBack(value, info.PropertyType, binding.ConverterParameter, CultureInfo.CurrentCulture);
             info.SetValue(owner, value, null);
         }
     }

@@ -10,7 +10,7 @@ using System.Xml.Linq;
 
 namespace System.IO.IsolatedStorage
 {
-    public sealed class IsolatedStorageSettings : IDictionary<string, object>
+    public sealed class IsolatedStorageSettings : IEnumerable<KeyValuePair<string, object>>
     {
         private const string FileName = "__ApplicationSettings.xml";
         private static IsolatedStorageSettings applicationSettings;
@@ -108,17 +108,7 @@ namespace System.IO.IsolatedStorage
         public void Add(string key, object value) { lock (values) values.Add(key, value); }
         public bool Remove(string key) { lock (values) return values.Remove(key); }
         public void Clear() { lock (values) values.Clear(); }
-        public int Count { get { lock (values) return values.Count; } }
-        public ICollection<string> Keys { get { lock (values) return new List<string>(values.Keys); } }
-        public ICollection<object> Values { get { lock (values) return new List<object>(values.Values); } }
 
-        bool IDictionary<string, object>.ContainsKey(string key) { return Contains(key); }
-        bool IDictionary<string, object>.TryGetValue(string key, out object value) { return TryGetValue(key, out value); }
-        bool ICollection<KeyValuePair<string, object>>.IsReadOnly { get { return false; } }
-        void ICollection<KeyValuePair<string, object>>.Add(KeyValuePair<string, object> item) { Add(item.Key, item.Value); }
-        bool ICollection<KeyValuePair<string, object>>.Contains(KeyValuePair<string, object> item) { lock (values) return ((ICollection<KeyValuePair<string, object>>)values).Contains(item); }
-        void ICollection<KeyValuePair<string, object>>.CopyTo(KeyValuePair<string, object>[] array, int index) { lock (values) ((ICollection<KeyValuePair<string, object>>)values).CopyTo(array, index); }
-        bool ICollection<KeyValuePair<string, object>>.Remove(KeyValuePair<string, object> item) { lock (values) return ((ICollection<KeyValuePair<string, object>>)values).Remove(item); }
         public IEnumerator<KeyValuePair<string, object>> GetEnumerator() { lock (values) return new List<KeyValuePair<string, object>>(values).GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }

@@ -19,13 +19,11 @@ namespace System.Windows.Input
 
     public sealed class TouchPoint
     {
-        internal TouchPoint(TouchAction action, Point position)
+        internal TouchPoint(TouchAction action)
         {
             Action = action;
-            Position = position;
         }
         public TouchAction Action { get; private set; }
-        public Point Position { get; private set; }
     }
 
     public sealed class TouchFrameEventArgs : EventArgs
@@ -53,7 +51,7 @@ namespace System.Windows.Input
         public static void ReportFrame(TouchAction action)
         {
             var handler = FrameReported;
-            if (handler != null) handler(null, new TouchFrameEventArgs(new TouchPoint(action, new Point())));
+            if (handler != null) handler(null, new TouchFrameEventArgs(new TouchPoint(action)));
         }
     }
 }
@@ -61,15 +59,6 @@ namespace System.Windows.Input
 namespace System.Windows.Documents
 {
     public abstract class Inline : DependencyObject
-    {
-    }
-
-    public sealed class Run : Inline
-    {
-        public string Text { get; set; }
-    }
-
-    public sealed class LineBreak : Inline
     {
     }
 

@@ -28,7 +28,6 @@ namespace System.Windows.Media
 
     public sealed class SolidColorBrush : Brush
     {
-        public SolidColorBrush() { }
         public SolidColorBrush(Color color) { Color = color; }
         public Color Color { get; set; }
     }
@@ -81,7 +80,6 @@ namespace System.Windows.Media.Imaging
     public abstract class BitmapSource : ImageSource
     {
         public int PixelWidth { get; private set; }
-        public int PixelHeight { get; private set; }
 
         /// <summary>Reads the image; the size comes from the PNG or JPEG header.</summary>
         public void SetSource(Stream streamSource)
@@ -93,7 +91,6 @@ namespace System.Windows.Media.Imaging
             if (bytes.Length >= 24 && bytes[0] == 0x89 && bytes[1] == 'P' && bytes[2] == 'N' && bytes[3] == 'G')
             {
                 PixelWidth = BigEndian(bytes, 16);
-                PixelHeight = BigEndian(bytes, 20);
                 return;
             }
             if (bytes.Length >= 4 && bytes[0] == 0xFF && bytes[1] == 0xD8)
@@ -105,7 +102,6 @@ namespace System.Windows.Media.Imaging
                     int length = (bytes[i + 2] << 8) | bytes[i + 3];
                     if (marker >= 0xC0 && marker <= 0xC3)
                     {
-                        PixelHeight = (bytes[i + 5] << 8) | bytes[i + 6];
                         PixelWidth = (bytes[i + 7] << 8) | bytes[i + 8];
                         return;
                     }

@@ -4,30 +4,14 @@ using System.ComponentModel;
 
 namespace System.Windows.Navigation
 {
-    public enum NavigationMode { New, Back, Forward, Refresh }
-
     public class NavigationEventArgs : EventArgs
     {
-        internal NavigationEventArgs(object content, Uri uri, NavigationMode mode)
-        {
-            Content = content;
-            Uri = uri;
-            NavigationMode = mode;
-        }
-        public object Content { get; private set; }
-        public Uri Uri { get; private set; }
-        public NavigationMode NavigationMode { get; private set; }
+        internal NavigationEventArgs() { }
     }
 
     public class NavigatingCancelEventArgs : CancelEventArgs
     {
-        internal NavigatingCancelEventArgs(Uri uri, NavigationMode mode)
-        {
-            Uri = uri;
-            NavigationMode = mode;
-        }
-        public Uri Uri { get; private set; }
-        public NavigationMode NavigationMode { get; private set; }
+        internal NavigatingCancelEventArgs() { }
     }
 
     public class FragmentNavigationEventArgs : EventArgs
@@ -48,9 +32,6 @@ namespace System.Windows.Navigation
 
         internal NavigationService(Microsoft.Phone.Controls.PhoneApplicationFrame frame) { this.frame = frame; }
 
-        public bool CanGoBack { get { return frame.CanGoBack; } }
-        public Uri CurrentSource { get { return frame.CurrentSource; } }
         public bool Navigate(Uri source) { return frame.Navigate(source); }
-        public void GoBack() { frame.GoBack(); }
     }
 }

@@ -39,8 +39,6 @@ namespace Microsoft.Phone.Controls
         public NavigationService NavigationService { get; internal set; }
         public NavigationContext NavigationContext { get; internal set; }
         public IDictionary<string, object> State { get { return state; } }
-        public PageOrientation Orientation { get; private set; }
-        public event EventHandler<OrientationChangedEventArgs> OrientationChanged;
 
         protected virtual void OnNavigatedTo(NavigationEventArgs e) { }
         protected virtual void OnNavigatedFrom(NavigationEventArgs e) { }
@@ -48,24 +46,11 @@ namespace Microsoft.Phone.Controls
         protected virtual void OnFragmentNavigation(FragmentNavigationEventArgs e) { }
         protected virtual void OnBackKeyPress(CancelEventArgs e) { }
 
-        protected virtual void OnOrientationChanged(OrientationChangedEventArgs e)
-        {
-            var handler = OrientationChanged;
-            if (handler != null) handler(this, e);
-        }
-
         internal void NavigatedTo(NavigationEventArgs e) { OnNavigatedTo(e); }
         internal void NavigatedFrom(NavigationEventArgs e) { OnNavigatedFrom(e); }
         internal void NavigatingFrom(NavigatingCancelEventArgs e) { OnNavigatingFrom(e); }
         internal void FragmentNavigation(FragmentNavigationEventArgs e) { OnFragmentNavigation(e); }
         internal void BackKeyPress(CancelEventArgs e) { OnBackKeyPress(e); }
-
-        /// <summary>Host side: the phone turned to the given orientation.</summary>
-        public void ChangeOrientation(PageOrientation orientation)
-        {
-            Orientation = orientation;
-            OnOrientationChanged(new OrientationChangedEventArgs(orientation));
-        }
     }
 
     public class PhoneApplicationFrame : ContentControl
@@ -80,11 +65,6 @@ namespace Microsoft.Phone.Controls
 
         public bool CanGoBack { get { return backStack.Count > 0; } }
         public Uri CurrentSource { get; private set; }
-
-        /// <summary>Set when the back key was pressed on the first page: the app would close.</summary>
-        public bool HasExited { get; private set; }
-
-        public event EventHandler<NavigationEventArgs> Navigated;
 
         /// <summary>Navigates through the dispatcher, as the phone does; the host pumps it.</summary>
         public bool Navigate(Uri source)
@@ -108,7 +88,6 @@ namespace Microsoft.Phone.Controls
             if (page != null) page.BackKeyPress(args);
             if (args.Cancel) return;
             if (CanGoBack) GoBackNow();
-            else HasExited = true;
         }
 
         private void NavigateNow(Uri source)
@@ -132,7 +111,7 @@ namespace Microsoft.Phone.Controls
             var old = Content as PhoneApplicationPage;
             if (old != null)
             {
-                var navigating = new NavigatingCancelEventArgs(source, NavigationMode.New);
+                var navigating = new NavigatingCancelEventArgs();
                 old.NavigatingFrom(navigating);
                 if (navigating.Cancel) return;
             }
@@ -142,9 +121,9 @@ namespace Microsoft.Phone.Controls
             if (old != null)
             {
                 backStack.Push(new KeyValuePair<Uri, PhoneApplicationPage>(CurrentSource, old));
-                old.NavigatedFrom(new NavigationEventArgs(page, source, NavigationMode.New));
+                old.NavigatedFrom(new NavigationEventArgs());
             }
-            Show(page, source, NavigationMode.New);
+            Show(page, source);
             if (fragment != null) page.FragmentNavigation(new FragmentNavigationEventArgs(fragment));
         }
 
@@ -155,24 +134,21 @@ namespace Microsoft.Phone.Controls
             var previous = backStack.Peek();
             if (old != null)
             {
-                var navigating = new NavigatingCancelEventArgs(previous.Key, NavigationMode.Back);
+                var navigating = new NavigatingCancelEventArgs();
                 old.NavigatingFrom(navigating);
                 if (navigating.Cancel) return;
             }
             backStack.Pop();
-            if (old != null) old.NavigatedFrom(new NavigationEventArgs(previous.Value, previous.Key, NavigationMode.Back));
-            Show(previous.Value, previous.Key, NavigationMode.Back);
+            if (old != null) old.NavigatedFrom(new NavigationEventArgs());
+            Show(previous.Value, previous.Key);
         }
 
-        private void Show(PhoneApplicationPage page, Uri source, NavigationMode mode)
+        private void Show(PhoneApplicationPage page, Uri source)
         {
             page.NavigationService = service;
             CurrentSource = source;
             Content = page;
-            var args = new NavigationEventArgs(page, source, mode);
-            page.NavigatedTo(args);
-            var handler = Navigated;
-            if (handler != null) handler(this, args);
+            page.NavigatedTo(new NavigationEventArgs());
         }
 
         private static IDictionary<string, string> ParseQuery(string query)

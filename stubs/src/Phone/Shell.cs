@@ -10,7 +10,6 @@ namespace Microsoft.Phone.Shell
     {
         bool IsEnabled { get; set; }
         string Text { get; set; }
-        event EventHandler Click;
     }
 
     public interface IApplicationBarIconButton : IApplicationBarMenuItem
@@ -21,7 +20,6 @@ namespace Microsoft.Phone.Shell
     public interface IApplicationBar
     {
         bool IsVisible { get; set; }
-        bool IsMenuEnabled { get; set; }
         IList Buttons { get; }
         IList MenuItems { get; }
     }
@@ -32,19 +30,10 @@ namespace Microsoft.Phone.Shell
         public ApplicationBarMenuItem(string text) : this() { Text = text; }
         public bool IsEnabled { get; set; }
         public string Text { get; set; }
-        public event EventHandler Click;
-
-        /// <summary>Host side: a tap on the item.</summary>
-        public void PerformClick()
-        {
-            var handler = Click;
-            if (handler != null && IsEnabled) handler(this, EventArgs.Empty);
-        }
     }
 
     public class ApplicationBarIconButton : ApplicationBarMenuItem, IApplicationBarIconButton
     {
-        public ApplicationBarIconButton() { }
         public ApplicationBarIconButton(Uri iconUri) { IconUri = iconUri; }
         public Uri IconUri { get; set; }
     }
@@ -54,9 +43,8 @@ namespace Microsoft.Phone.Shell
         private readonly ArrayList buttons = new ArrayList();
         private readonly ArrayList menuItems = new ArrayList();
 
-        public ApplicationBar() { IsVisible = true; IsMenuEnabled = true; }
+        public ApplicationBar() { IsVisible = true; }
         public bool IsVisible { get; set; }
-        public bool IsMenuEnabled { get; set; }
         public IList Buttons { get { return buttons; } }
         public IList MenuItems { get { return menuItems; } }
     }
@@ -73,12 +61,10 @@ namespace Microsoft.Phone.Shell
         public UpdateInterval Interval { get; set; }
         public DateTime StartTime { get; set; }
         public Uri RemoteImageUri { get; set; }
-        public int MaxUpdateCount { get; set; }
 
         /// <summary>Host side: the schedules the shell was asked to start.</summary>
         public static IList<ShellTileSchedule> Started { get { return started; } }
 
         public void Start() { lock (started) started.Add(this); }
-        public void Stop() { lock (started) started.Remove(this); }
     }
 }

@@ -36,20 +36,13 @@ namespace System.Windows
 
     public class RoutedEventArgs : EventArgs
     {
-        public object OriginalSource { get; internal set; }
     }
 
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
 
     public class SizeChangedEventArgs : RoutedEventArgs
     {
-        internal SizeChangedEventArgs(Size previousSize, Size newSize)
-        {
-            PreviousSize = previousSize;
-            NewSize = newSize;
-        }
-        public Size PreviousSize { get; private set; }
-        public Size NewSize { get; private set; }
+        internal SizeChangedEventArgs() { }
     }
 
     public delegate void SizeChangedEventHandler(object sender, SizeChangedEventArgs e);

@@ -35,23 +35,18 @@ namespace System.Windows
 
     public sealed class DependencyProperty
     {
-        public static readonly object UnsetValue = new object();
         private static readonly Dictionary<Tuple<Type, string>, DependencyProperty> registered = new Dictionary<Tuple<Type, string>, DependencyProperty>();
 
-        private DependencyProperty(string name, Type propertyType, Type ownerType, PropertyMetadata metadata, bool attached)
+        private DependencyProperty(string name, Type propertyType, PropertyMetadata metadata)
         {
             Name = name;
             PropertyType = propertyType;
-            OwnerType = ownerType;
             Metadata = metadata ?? new PropertyMetadata(null);
-            IsAttached = attached;
         }
 
         internal string Name { get; private set; }
         internal Type PropertyType { get; private set; }
-        internal Type OwnerType { get; private set; }
         internal PropertyMetadata Metadata { get; private set; }
-        internal bool IsAttached { get; private set; }
         internal bool Inherits { get; set; }
 
         internal object DefaultValue
@@ -66,14 +61,14 @@ namespace System.Windows
 
         public static DependencyProperty Register(string name, Type propertyType, Type ownerType, PropertyMetadata typeMetadata)
         {
-            var property = new DependencyProperty(name, propertyType, ownerType, typeMetadata, false);
+            var property = new DependencyProperty(name, propertyType, typeMetadata);
             lock (registered) registered[Tuple.Create(ownerType, name)] = property;
             return property;
         }
 
         public static DependencyProperty RegisterAttached(string name, Type propertyType, Type ownerType, PropertyMetadata defaultMetadata)
         {
-            var property = new DependencyProperty(name, propertyType, ownerType, defaultMetadata, true);
+            var property = new DependencyProperty(name, propertyType, defaultMetadata);
             lock (registered) registered[Tuple.Create(ownerType, name)] = property;
             return property;
         }
@@ -103,11 +98,6 @@ namespace System.Windows
             get { return Dispatcher.UIDispatcher; }
         }
 
-        public bool CheckAccess()
-        {
-            return Dispatcher.CheckAccess();
-        }
-
         public object GetValue(DependencyProperty dp)
         {
             object value;
@@ -120,12 +110,6 @@ namespace System.Windows
             return dp.DefaultValue;
         }
 
-        public object ReadLocalValue(DependencyProperty dp)
-        {
-            object value;
-            return values.TryGetValue(dp, out value) ? value : DependencyProperty.UnsetValue;
-        }
-
         internal bool HasLocalValue(DependencyProperty dp)
         {
             return values.ContainsKey(dp);
@@ -136,14 +120,6 @@ namespace System.Windows
             var oldValue = GetValue(dp);
             values[dp] = value;
             if (!Equals(oldValue, value)) RaiseChanged(dp, oldValue, value);
-        }
-
-        public void ClearValue(DependencyProperty dp)
-        {
-            var oldValue = GetValue(dp);
-            values.Remove(dp);
-            var newValue = GetValue(dp);
-            if (!Equals(oldValue, newValue)) RaiseChanged(dp, oldValue, newValue);
         }
 
         internal void RaiseChanged(DependencyProperty dp, object oldValue, object newValue)

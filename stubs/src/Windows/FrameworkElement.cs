@@ -71,7 +71,6 @@ namespace System.Windows
         // Host side: raise the input events as the phone reports a touch.
         public void RaiseMouseEnter() { var h = MouseEnter; if (h != null) h(this, new MouseEventArgs()); }
         public void RaiseMouseLeave() { var h = MouseLeave; if (h != null) h(this, new MouseEventArgs()); }
-        public void RaiseMouseLeftButtonDown() { var h = MouseLeftButtonDown; if (h != null) h(this, new MouseButtonEventArgs()); }
         public void RaiseMouseLeftButtonUp() { var h = MouseLeftButtonUp; if (h != null) h(this, new MouseButtonEventArgs()); }
     }
 
@@ -164,14 +163,12 @@ namespace System.Windows
         }
 
         public string Name { get; set; }
-        public object Tag { get; set; }
         public DependencyObject Parent { get; internal set; }
         internal bool IsLoaded { get; private set; }
 
         public ResourceDictionary Resources
         {
             get { return resources ?? (resources = new ResourceDictionary()); }
-            set { resources = value; }
         }
 
         public event RoutedEventHandler Loaded;
@@ -261,10 +258,9 @@ namespace System.Windows
         {
             var size = new Size(ActualWidth, ActualHeight);
             if (size.Width == lastSize.Width && size.Height == lastSize.Height) return;
-            var previous = lastSize;
             lastSize = size;
             var handler = SizeChanged;
-            if (handler != null && IsLoaded) handler(this, new SizeChangedEventArgs(previous, size));
+            if (handler != null && IsLoaded) handler(this, new SizeChangedEventArgs());
         }
 
         /// <summary>Hooks a child into the tree: parent, inherited DataContext, Loaded.</summary>
@@ -304,7 +300,7 @@ namespace System.Windows
             Dispatcher.BeginInvoke(() =>
             {
                 var handler = Loaded;
-                if (handler != null) handler(this, new RoutedEventArgs { OriginalSource = this });
+                if (handler != null) handler(this, new RoutedEventArgs());
                 lastSize = new Size();
                 CheckSize();
             });
