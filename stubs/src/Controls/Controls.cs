@@ -86,19 +86,16 @@ namespace System.Windows.Controls
     {
         public static readonly DependencyProperty ContentProperty =
             DependencyProperty.Register("Content", typeof(object), typeof(ContentControl),
-                new PropertyMetadata((d, e) => ((ContentControl)d).ContentChanged(e.OldValue, e.NewValue)));
+                new PropertyMetadata((d, e) =>
+                {
+                    ReplaceLogicalChild(d, e);
+                    ((ContentControl)d).OnContentChanged(e.OldValue, e.NewValue);
+                }));
         public static readonly DependencyProperty ContentTemplateProperty =
             DependencyProperty.Register("ContentTemplate", typeof(DataTemplate), typeof(ContentControl), null);
 
         public object Content { get { return GetValue(ContentProperty); } set { SetValue(ContentProperty, value); } }
         public DataTemplate ContentTemplate { get { return (DataTemplate)GetValue(ContentTemplateProperty); } set { SetValue(ContentTemplateProperty, value); } }
-
-        private void ContentChanged(object oldContent, object newContent)
-        {
-            RemoveLogicalChild(oldContent as FrameworkElement);
-            AddLogicalChild(newContent as FrameworkElement);
-            OnContentChanged(oldContent, newContent);
-        }
 
         protected virtual void OnContentChanged(object oldContent, object newContent)
         {
@@ -114,12 +111,7 @@ namespace System.Windows.Controls
     {
         public static readonly DependencyProperty ContentProperty =
             DependencyProperty.Register("Content", typeof(UIElement), typeof(UserControl),
-                new PropertyMetadata((d, e) =>
-                {
-                    var control = (UserControl)d;
-                    control.RemoveLogicalChild(e.OldValue as FrameworkElement);
-                    control.AddLogicalChild(e.NewValue as FrameworkElement);
-                }));
+                new PropertyMetadata(ReplaceLogicalChild));
 
         public UIElement Content { get { return (UIElement)GetValue(ContentProperty); } set { SetValue(ContentProperty, value); } }
 
@@ -211,12 +203,7 @@ namespace System.Windows.Controls
             DependencyProperty.Register("BorderThickness", typeof(Thickness), typeof(Border), null);
         public static readonly DependencyProperty ChildProperty =
             DependencyProperty.Register("Child", typeof(UIElement), typeof(Border),
-                new PropertyMetadata((d, e) =>
-                {
-                    var border = (Border)d;
-                    border.RemoveLogicalChild(e.OldValue as FrameworkElement);
-                    border.AddLogicalChild(e.NewValue as FrameworkElement);
-                }));
+                new PropertyMetadata(ReplaceLogicalChild));
 
         public Brush Background { get { return (Brush)GetValue(BackgroundProperty); } set { SetValue(BackgroundProperty, value); } }
         public Brush BorderBrush { get { return (Brush)GetValue(BorderBrushProperty); } set { SetValue(BorderBrushProperty, value); } }

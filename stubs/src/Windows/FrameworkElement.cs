@@ -274,6 +274,14 @@ namespace System.Windows
             if (IsLoaded) child.Load();
         }
 
+        /// <summary>The changed callback of a property holding a single child (content, child).</summary>
+        internal static void ReplaceLogicalChild(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var element = (FrameworkElement)d;
+            element.RemoveLogicalChild(e.OldValue as FrameworkElement);
+            element.AddLogicalChild(e.NewValue as FrameworkElement);
+        }
+
         internal void RemoveLogicalChild(FrameworkElement child)
         {
             if (child != null && child.Parent == this)
