@@ -295,5 +295,16 @@ namespace CyveNor.Tests
             Assert.Same(configuration, repository.Configuration);
             Assert.True(TestHost.PumpUntil(() => repository.CachedActivitiesLoaded));
         }
+
+        [Fact]
+        public void DesignTimeRepositorySamplesFillItsThreeListsBySource()
+        {
+            var repository = new DesignTimeRepository { Configuration = new ReaderConfiguration { Testing = TestModeOptions.Limited } };
+            Assert.Equal(6, repository.Activities.Count);
+            Assert.Equal(new[] { "Facebook", "Twitter", "Blog" }, repository.FilteredLists.Select(list => list.ListName));
+            Assert.All(repository.FilteredLists, list => Assert.Equal(2, list.Activities.Count));
+            Assert.True(repository.IsInLimitedFunctionalityMode);
+            Assert.False(repository.IsInTrialExpiredMode);
+        }
     }
 }
