@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using CyveNor.Arabic.Controls;
+using CyveNor.Arabic.Utils;
 using Microsoft.Phone.Controls;
 using Xunit;
 
@@ -251,12 +252,41 @@ namespace CyveNor.Tests
         [Fact]
         public void TextBlockWrapsALongLineAtItsWidthAndStartsAParagraphAtReturn()
         {
-            // 20 characters fit in 200 at the default font size.
-            var block = new RTLTextBlock { Width = 200 };
-            block.Text = "aaaaa bbbbb ccccc ddddd\reeeee";
+            // 20 characters fit in 200 at the default font size. Dal, reh, zain, waw and thal join
+            // no letter after them, so each shows its isolated glyph.
+            string dal = new string('\uFEA9', 5), reh = new string('\uFEAD', 5), zain = new string('\uFEAF', 5);
+            Assert.Equal(new[] { zain + " " + reh + " " + dal, new string('\uFEED', 5), new string('\uFEAB', 5) },
+                Lines(200, "\u062F\u062F\u062F\u062F\u062F \u0631\u0631\u0631\u0631\u0631 \u0632\u0632\u0632\u0632\u0632 \u0648\u0648\u0648\u0648\u0648\r\u0630\u0630\u0630\u0630\u0630"));
+        }
 
-            var lines = ((StackPanel)((Grid)block.Content).Children[0]).Children.Cast<TextBlock>().Select(t => t.Text).ToArray();
-            Assert.Equal(new[] { "ccccc bbbbb aaaaa", "ddddd", "eeeee" }, lines);
+        private static string[] Lines(double width, string text)
+        {
+            var block = new RTLTextBlock { Width = width };
+            block.Text = text;
+            return ((StackPanel)((Grid)block.Content).Children[0]).Children.Cast<TextBlock>().Select(t => t.Text).ToArray();
+        }
+
+        [Fact]
+        public void AWordWiderThanTheLineIsSplitKeepingEachLetterOnce()
+        {
+            // Five glyphs fit in 50: the eight of "\u0645\u0633\u062A\u0634\u0641\u064A\u0627\u062A" go five, then three.
+            var glyphs = new SuperString("\u0645\u0633\u062A\u0634\u0641\u064A\u0627\u062A").DisplayText;
+            Assert.Equal(new[] { StringHelper.ReverseString(glyphs.Substring(0, 5)), StringHelper.ReverseString(glyphs.Substring(5)) },
+                Lines(50, "\u0645\u0633\u062A\u0634\u0641\u064A\u0627\u062A"));
+        }
+
+        [Fact]
+        public void ANumberTypedBetweenArabicWordsReadsInOrder()
+        {
+            foreach (char c in "\u0633\u0644\u0627\u0645 ") Tap(c);
+            Tap(Symbols);
+            Tap('4');
+            Tap('2');
+            Tap(Symbols);
+            foreach (char c in " \u0643\u062A\u0628") Tap(c);
+
+            Assert.Equal("\u0633\u0644\u0627\u0645 42 \u0643\u062A\u0628", box.RawText);
+            Assert.Equal("\uFE90\uFE98\uFEDB 42 \uFEE1\uFEFC\uFEB3", Shown);
         }
 
         [Fact]

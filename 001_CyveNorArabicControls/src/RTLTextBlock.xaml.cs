@@ -168,7 +168,7 @@ namespace CyveNor.Arabic.Controls {
 		}
 
 		private void NoWrapText () {
-			string line = InternalText.DisplayText;
+			string line = InternalText.ToString ();
 			ClearTextBlocks (line);
 
 			AddTextBlock ();
@@ -207,7 +207,7 @@ namespace CyveNor.Arabic.Controls {
 		/// and starts preshaping all the text except the last line.
 		/// </summary>
 		private void WrapText () {
-			string line = InternalText.DisplayText;
+			string line = InternalText.ToString ();
 			ClearTextBlocks (line);
 
 			int startIndex = 0;
@@ -237,12 +237,12 @@ namespace CyveNor.Arabic.Controls {
 					if (spaceIndex == -1) {
 						// No space means one word is wider than the line: characters are dropped
 						// from the end until the block fits, and startIndex moves forward by the
-						// kept length minus one.
+						// kept length.
 						while (CurrentTextBlock.ActualWidth > MaxLineWidth) {
 							displayStringBuilder.Remove (displayStringBuilder.Length - 1, 1);
 							CurrentTextBlock.Text = displayStringBuilder.ToString ();
 						}
-						startIndex = displayStringBuilder.Length - 1 + startIndex;
+						startIndex = displayStringBuilder.Length + startIndex;
 					}
 					else {
 						// Cuts the overflowing last word, and startIndex is left unchanged, so the
