@@ -4,7 +4,11 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Runtime.Loader;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
@@ -77,8 +81,6 @@ namespace CyveNor.Tests.FrameworkPages
         public override void PageNavigated(IDictionary<string, string> query)
         {
             Query = query;
-            // The app's first page ends a trip home.
-            if (query.ContainsKey("home")) IsNavigatingHome = false;
         }
 
         public override void PageFragmentNavigated(string fragment) { Fragment = fragment; }
@@ -144,6 +146,37 @@ namespace CyveNor.Tests.FrameworkPages
     public class PivotFrameworkPage : FrameworkPage
     {
         public PivotFrameworkPage() : base(true) { }
+    }
+
+    /// <summary>A page with no view model, and an app's view model that is not a page's.</summary>
+    public class BlankPage : BasePhonePage { }
+
+    public class ItemViewModel : ViewModelBase { }
+
+    /// <summary>
+    /// Fresh copies of the libraries, the stand-in and these tests, as a new process has them: no
+    /// Application, frame or back stack yet, and no static constructor run.
+    /// </summary>
+    internal class NewApp : AssemblyLoadContext
+    {
+        protected override Assembly Load(AssemblyName name)
+        {
+            bool ours = name.Name.StartsWith("CyveNor") || name.Name == "PhoneHost.StandIn";
+            return ours ? LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll")) : null;
+        }
+
+        public static void Run(string scenario)
+        {
+            var tests = new NewApp().LoadFromAssemblyPath(typeof(NewApp).Assembly.Location).GetType(typeof(PageFrameworkTests).FullName);
+            try
+            {
+                tests.GetMethod(scenario, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            }
+            catch (TargetInvocationException e)
+            {
+                ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+            }
+        }
     }
 
     public class PageFrameworkTests
@@ -308,21 +341,41 @@ namespace CyveNor.Tests.FrameworkPages
         }
 
         [Fact]
-        public void GoHomePassesThroughPagesToTheFirst()
+        public void GoHomePassesThroughPagesToTheFirstAndLaterNavigationStaysPut()
         {
-            var home = Open("FrameworkPage.xaml?home=1");
+            NewApp.Run(nameof(GoHomeThenNavigate));
+        }
+
+        private static void GoHomeThenNavigate()
+        {
+            var home = Open();
             var middle = Open();
-            try
-            {
-                Assert.True(Open().ViewModel.GoHome());
-                Assert.True(TestHost.PumpUntil(() => TestHost.Frame.Content == home && home.ViewModel.Count("Complete False Collapsed") == 2));
-                Assert.True(middle.PageCancelled);
-                Assert.Equal(1, middle.ViewModel.Count("Complete False Collapsed"));
-            }
-            finally
-            {
-                home.ViewModel.IsNavigatingHome = false;
-            }
+            Assert.True(Open().ViewModel.GoHome());
+            Assert.True(TestHost.PumpUntil(() => TestHost.Frame.Content == home && home.ViewModel.Count("Complete False Collapsed") == 2));
+            Assert.True(middle.PageCancelled);
+            Assert.Equal(1, middle.ViewModel.Count("Complete False Collapsed"));
+
+            var next = Open();
+            TestHost.Pump();
+            Assert.Same(next, TestHost.Frame.Content);
+        }
+
+        [Fact]
+        public void ViewModelNavigatesWhenTheLocatorIsMadeBeforeTheFrameIsTheRootVisual()
+        {
+            NewApp.Run(nameof(LocatorFirstThenNavigate));
+        }
+
+        private static void LocatorFirstThenNavigate()
+        {
+            // App.xaml's resources are made before the app sets its frame as the root visual.
+            var app = new Application();
+            app.Resources.Add("Locator", new LocatorBase());
+            var frame = new PhoneApplicationFrame();
+            app.RootVisual = frame;
+
+            new ItemViewModel().Navigate("FrameworkPages/BlankPage");
+            Assert.True(Deployment.Current.Dispatcher.RunUntil(() => frame.Content is BlankPage, TimeSpan.FromSeconds(5)));
         }
 
         [Fact]

@@ -228,6 +228,13 @@ namespace CyveNor.BaseClasses
             var pageVm = this.ViewModel<IPageViewModel>();
             var main = Application.Current.RootVisual as PhoneApplicationFrame;
 
+            // A trip home ends on the page the frame cannot go back from: this page is home, so it
+            // shows and loads as usual.
+            if ((pageVm != null) && pageVm.IsNavigatingHome && (main != null) && !main.CanGoBack)
+            {
+                pageVm.IsNavigatingHome = false;
+            }
+
             // The frame is only made visible again when its opacity is zero or less and the view
             // model is not heading home. A page that is passing straight through on the way home
             // therefore stays invisible.

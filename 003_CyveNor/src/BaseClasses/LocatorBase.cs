@@ -9,14 +9,14 @@ namespace CyveNor.BaseClasses
     public class LocatorBase
     {
         /// <summary>
-        /// Sets up the dispatcher context from the application's root visual.
+        /// Sets up the dispatcher context from the UI dispatcher.
         /// </summary>
         static LocatorBase()
         {
-            // This runs once per AppDomain; if RootVisual is not yet set at that point, the
-            // dispatcher is never assigned from here.
-            if (Utilities.Dispatcher == null && Application.Current.RootVisual != null)
-                Utilities.Dispatcher = DispatcherEx.AsContext(Application.Current.RootVisual.Dispatcher);
+            // This runs once per AppDomain, usually while App.xaml's resources are made and before
+            // RootVisual is set, so the UI dispatcher is taken from the deployment, which has it.
+            if (Utilities.Dispatcher == null)
+                Utilities.Dispatcher = DispatcherEx.AsContext(Deployment.Current.Dispatcher);
         }
 
         #region Properties

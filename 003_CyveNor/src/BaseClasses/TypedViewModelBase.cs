@@ -207,8 +207,8 @@ namespace CyveNor.BaseClasses
                 // true for later navigations.
                 IsNavigatingHome = false;
             }
-            // When true, IsNavigatingHome stays set; it is shared static state, and this method
-            // does not clear it again.
+            // When true, IsNavigatingHome stays set, shared static state, until the home page's
+            // OnNavigatedTo clears it.
             return result;
         }
 
