@@ -13,7 +13,7 @@ namespace CyveNor.Tests
     internal sealed class LoopbackServer : IDisposable
     {
         private readonly HttpListener listener = new HttpListener();
-        private readonly Dictionary<string, Tuple<byte[], string>> routes = new Dictionary<string, Tuple<byte[], string>>();
+        private readonly Dictionary<string, Tuple<Func<string, byte[]>, string>> routes = new Dictionary<string, Tuple<Func<string, byte[]>, string>>();
 
         public LoopbackServer()
         {
@@ -40,7 +40,13 @@ namespace CyveNor.Tests
 
         public void Serve(string path, byte[] body, string contentType)
         {
-            lock (routes) routes[path] = Tuple.Create(body, contentType);
+            Serve(path, request => body, contentType);
+        }
+
+        /// <summary>Answers each request to the path with what the function makes of its body.</summary>
+        public void Serve(string path, Func<string, byte[]> answer, string contentType)
+        {
+            lock (routes) routes[path] = Tuple.Create(answer, contentType);
         }
 
         private async Task Serve()
@@ -59,7 +65,7 @@ namespace CyveNor.Tests
                     Headers = context.Request.Headers,
                     Body = body
                 });
-                Tuple<byte[], string> route;
+                Tuple<Func<string, byte[]>, string> route;
                 lock (routes) routes.TryGetValue(context.Request.Url.AbsolutePath, out route);
                 if (route == null)
                 {
@@ -68,7 +74,8 @@ namespace CyveNor.Tests
                 else
                 {
                     context.Response.ContentType = route.Item2;
-                    context.Response.OutputStream.Write(route.Item1, 0, route.Item1.Length);
+                    var answer = route.Item1(body);
+                    context.Response.OutputStream.Write(answer, 0, answer.Length);
                 }
                 context.Response.Close();
             }

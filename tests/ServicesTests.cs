@@ -165,6 +165,27 @@ namespace CyveNor.Tests
         }
 
         [Fact]
+        public void AKeptFileDeletedIsDownloadedAgainAtTheNextStart()
+        {
+            using (var server = new LoopbackServer())
+            {
+                var kept = File(server, "kept", -1, null);
+                for (int start = 1; start <= 2; start++)
+                {
+                    var service = new RemoteToLocalFileManagerService();
+                    service.Files.Add(kept);
+                    var updated = false;
+                    service.FileUpdated += (s, e) => updated = true;
+                    service.StartService(null);
+                    Assert.True(Wait(() => updated), "not downloaded at start " + start);
+                    Assert.Equal("body of kept", Read(kept));
+                    kept.DeleteCachedFile();
+                }
+                Assert.Equal(2, server.Requests.Count);
+            }
+        }
+
+        [Fact]
         public void OpenFileStreamPrefersTheCacheThenThePackageAndDeleteCachedFileDropsIt()
         {
             var file = new RemoteFileInfo { RemoteFileUri = "http://127.0.0.1/" + Guid.NewGuid() };
@@ -201,16 +222,17 @@ namespace CyveNor.Tests
             string GetGreeting();
         }
 
-        public class GetGreetingCompletedEventArgs : AsyncCompletedEventArgs
+        /// <summary>The XxxCompletedEventArgs of a generated proxy, for any result type.</summary>
+        public class CompletedEventArgs<T> : AsyncCompletedEventArgs
         {
-            private readonly string result;
+            private readonly T result;
 
-            public GetGreetingCompletedEventArgs(string result, Exception error) : base(error, false, null)
+            public CompletedEventArgs(T result, Exception error) : base(error, false, null)
             {
                 this.result = result;
             }
 
-            public string Result { get { RaiseExceptionIfNecessary(); return result; } }
+            public T Result { get { RaiseExceptionIfNecessary(); return result; } }
         }
 
         /// <summary>Shaped as a generated proxy; the call completes on a pool thread without a server.</summary>
@@ -220,15 +242,63 @@ namespace CyveNor.Tests
 
             public Exception Error { get; set; }
 
-            public event EventHandler<GetGreetingCompletedEventArgs> GetGreetingCompleted;
+            public event EventHandler<CompletedEventArgs<string>> GetGreetingCompleted;
 
             public void GetGreetingAsync()
             {
                 ThreadPool.QueueUserWorkItem(state =>
-                    GetGreetingCompleted(this, new GetGreetingCompletedEventArgs(Error == null ? "hello" : null, Error)));
+                    GetGreetingCompleted(this, new CompletedEventArgs<string>(Error == null ? "hello" : null, Error)));
             }
 
             string IGreetingService.GetGreeting() { return Channel.GetGreeting(); }
+        }
+
+        [ServiceContract]
+        public interface ICalculatorService
+        {
+            [OperationContract]
+            int Add(int a, int b);
+        }
+
+        /// <summary>Shaped as a generated proxy over SOAP 1.1 to the address the test sets.</summary>
+        public class CalculatorClient : ClientBase<ICalculatorService>, ICalculatorService
+        {
+            public static string Address;
+
+            public CalculatorClient() : base(new BasicHttpBinding(), new EndpointAddress(Address)) { }
+
+            public event EventHandler<CompletedEventArgs<int>> AddCompleted;
+
+            public void AddAsync(int a, int b)
+            {
+                ThreadPool.QueueUserWorkItem(state =>
+                {
+                    try { AddCompleted(this, new CompletedEventArgs<int>(Channel.Add(a, b), null)); }
+                    catch (Exception e) { AddCompleted(this, new CompletedEventArgs<int>(0, e)); }
+                });
+            }
+
+            int ICalculatorService.Add(int a, int b) { return Channel.Add(a, b); }
+        }
+
+        [Fact]
+        public void SyncClientInvokePassesTheArgumentsToTheService()
+        {
+            using (var server = new LoopbackServer())
+            {
+                // The service adds the numbers it is sent.
+                server.Serve("/calculator", body =>
+                {
+                    var sum = XElement.Parse(body).Descendants().Single(e => e.Name.LocalName == "Add").Elements().Sum(e => (int)e);
+                    return System.Text.Encoding.UTF8.GetBytes(
+                        "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body>" +
+                        "<AddResponse xmlns=\"http://tempuri.org/\"><AddResult>" + sum + "</AddResult></AddResponse></s:Body></s:Envelope>");
+                }, "text/xml; charset=utf-8");
+                CalculatorClient.Address = server.Url("/calculator");
+
+                using (var client = new SyncClientBase<CalculatorClient, ICalculatorService>())
+                    Assert.Equal(42, client.Invoke<CompletedEventArgs<int>>(() => client.Proxy.AddAsync(20, 22)).Result);
+            }
         }
 
         [Fact]
@@ -236,10 +306,10 @@ namespace CyveNor.Tests
         {
             using (var client = new SyncClientBase<GreetingClient, IGreetingService>())
             {
-                Assert.Equal("hello", client.Invoke<GetGreetingCompletedEventArgs>(() => client.Proxy.GetGreetingAsync()).Result);
+                Assert.Equal("hello", client.Invoke<CompletedEventArgs<string>>(() => client.Proxy.GetGreetingAsync()).Result);
 
                 client.Proxy.Error = new FaultException("down");
-                var thrown = Assert.Throws<FaultException>(() => client.Invoke<GetGreetingCompletedEventArgs>(() => client.Proxy.GetGreetingAsync()));
+                var thrown = Assert.Throws<FaultException>(() => client.Invoke<CompletedEventArgs<string>>(() => client.Proxy.GetGreetingAsync()));
                 Assert.Same(client.Proxy.Error, thrown);
             }
         }

@@ -60,11 +60,13 @@ namespace CyveNor.Tests
         }
 
         [Fact]
-        public void ClearAllSettingsEmptiesTheStore()
+        public void ClearAllSettingsEmptiesTheStoreAndTheCache()
         {
             var key = Key();
-            new Settings().Write(key, "value");
-            new Settings().ClearAllSettings();
+            var settings = new Settings();
+            settings.Write(key, "value");
+            settings.ClearAllSettings();
+            Assert.Null(settings.Retrieve<string>(key));
             Assert.False(new Settings().Exists(key));
             Assert.Empty(IsolatedStorageSettings.ApplicationSettings);
         }

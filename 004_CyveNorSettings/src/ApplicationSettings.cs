@@ -56,6 +56,7 @@ namespace CyveNor.Settings
 		{
 			lock (LockObject)
 			{
+				inMemorySettings.Clear();
 				try
 				{
 					IsolatedStorageSettings.ApplicationSettings.Clear();

@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.Serialization;
 using System.IO.IsolatedStorage;
 using System.IO;
@@ -91,7 +92,10 @@ namespace CyveNor.ApplicationServices
                 // Deletion happens only when the file exists, so calling this with nothing cached
                 // does nothing.
                 if (f.FileExists(CachedFile))
+                {
                     f.DeleteFile(CachedFile);
+                    CoreSettings.Instance.WriteRemoteFileLastDownloaded(Name, DateTime.MinValue);
+                }
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
 using System.ServiceModel;
@@ -97,8 +98,8 @@ namespace CyveNor.BaseClasses
 
                 // Add the generated event handler
                 asyncEvent.AddEventHandler(Proxy, eventHandler);
-                // Invoke the method
-                method.Invoke(Proxy, new object[0]);
+                // Invoke the method with the arguments written in the expression
+                method.Invoke(Proxy, methodCallEx.Arguments.Select(a => Expression.Lambda(a).Compile().DynamicInvoke()).ToArray());
                 // This blocks the calling thread until the Completed event fires or Dispose sets
                 // the handle. If the completion is marshalled to the thread that is blocked here,
                 // it never arrives.
