@@ -269,10 +269,11 @@ namespace CyveNor.Tests
         [Fact]
         public void AWordWiderThanTheLineIsSplitKeepingEachLetterOnce()
         {
-            // Five glyphs fit in 50: the eight of "\u0645\u0633\u062A\u0634\u0641\u064A\u0627\u062A" go five, then three.
-            var glyphs = new SuperString("\u0645\u0633\u062A\u0634\u0641\u064A\u0627\u062A").DisplayText;
+            // Five glyphs fit in 50: the word's eight go five, then three.
+            const string word = "\u0645\u0633\u062A\u0634\u0641\u064A\u0627\u062A";
+            var glyphs = new SuperString(word).DisplayText;
             Assert.Equal(new[] { StringHelper.ReverseString(glyphs.Substring(0, 5)), StringHelper.ReverseString(glyphs.Substring(5)) },
-                Lines(50, "\u0645\u0633\u062A\u0634\u0641\u064A\u0627\u062A"));
+                Lines(50, word));
         }
 
         [Fact]
