@@ -171,6 +171,15 @@ namespace CyveNor.Tests
             int left = box.RawText.Length;
             Assert.True(left > 0);
             Assert.False(TestHost.PumpUntil(() => box.RawText.Length != left, 700), "backspace went on after release");
+
+            // Repeats that fell due while the UI thread was busy delete nothing once the key is up.
+            foreach (var code in new[] { Beh, Yeh, Teh })
+                Tap(code);
+            left = box.RawText.Length;
+            button = Press(Backspace);
+            System.Threading.Thread.Sleep(450);
+            Release(button);
+            Assert.Equal(left - 1, box.RawText.Length);
         }
 
         [Fact]
@@ -257,12 +266,29 @@ namespace CyveNor.Tests
             string dal = new string('\uFEA9', 5), reh = new string('\uFEAD', 5), zain = new string('\uFEAF', 5);
             Assert.Equal(new[] { zain + " " + reh + " " + dal, new string('\uFEED', 5), new string('\uFEAB', 5) },
                 Lines(200, "\u062F\u062F\u062F\u062F\u062F \u0631\u0631\u0631\u0631\u0631 \u0632\u0632\u0632\u0632\u0632 \u0648\u0648\u0648\u0648\u0648\r\u0630\u0630\u0630\u0630\u0630"));
+
+            // Left to right, a line closed at the width reads in the same order as the others.
+            var block = new RTLTextBlock { Width = 200, FlowDirection = FlowDirection.LeftToRight };
+            block.Text = "\u062F\u062F\u062F\u062F\u062F \u0631\u0631\u0631\u0631\u0631 \u0632\u0632\u0632\u0632\u0632 \u0648\u0648\u0648\u0648\u0648";
+            Assert.Equal(new[] { dal + " " + reh + " " + zain, new string('\uFEED', 5) }, Lines(block));
+
+            // Emptied, or no longer wrapped, the text takes one block again.
+            block.Text = string.Empty;
+            Assert.Equal(new[] { string.Empty }, Lines(block));
+            block.Text = "\u062F\u062F\u062F\u062F\u062F \u0631\u0631\u0631\u0631\u0631 \u0632\u0632\u0632\u0632\u0632 \u0648\u0648\u0648\u0648\u0648";
+            block.TextWrapping = TextWrapping.NoWrap;
+            Assert.Single(Lines(block));
         }
 
         private static string[] Lines(double width, string text)
         {
             var block = new RTLTextBlock { Width = width };
             block.Text = text;
+            return Lines(block);
+        }
+
+        private static string[] Lines(RTLTextBlock block)
+        {
             return ((StackPanel)((Grid)block.Content).Children[0]).Children.Cast<TextBlock>().Select(t => t.Text).ToArray();
         }
 
@@ -274,6 +300,9 @@ namespace CyveNor.Tests
             var glyphs = new SuperString(word).DisplayText;
             Assert.Equal(new[] { StringHelper.ReverseString(glyphs.Substring(0, 5)), StringHelper.ReverseString(glyphs.Substring(5)) },
                 Lines(50, word));
+
+            // Narrower than one letter, each line still takes one.
+            Assert.Equal(glyphs.Select(glyph => glyph.ToString()), Lines(5, word).Where(line => line.Length > 0));
         }
 
         [Fact]

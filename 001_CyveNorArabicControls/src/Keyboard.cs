@@ -67,30 +67,38 @@ namespace CyveNor.Arabic.Controls
         /// </summary>
         private void BackSpaceIsOn(object stateInfo)
         {
-            // While isBackspaceOn is true this call does nothing; it only disposes the timer if
-            // the key was released before this tick ran.
-            ResetBackspaceTimer();
             List<object> list = stateInfo as List<object>;
             KbdEventArgs keyArgs = list[1] as KbdEventArgs;
 
-            // Counts repeats in this hold. After 7 ticks at 200 ms (about 1.4 s), the period drops
-            // to 100 ms.
-            backspaceInvokeCount++;
-
-            // Speed Up Repetition
-            if (backspaceInvokeCount > 7)
+            // The lock keeps the UI thread from disposing the timer while this tick uses it.
+            lock (backspaceTimerLock)
             {
-                // If the timer was disposed between the check above and this line, Change throws
-                // ObjectDisposedException on the timer thread.
-                backspaceTimer.Change(100, 100);
+                // While isBackspaceOn is true this call does nothing; it only disposes the timer if
+                // the key was released before this tick ran, and then the tick stops here.
+                ResetBackspaceTimer();
+                if (!isBackspaceOn)
+                {
+                    return;
+                }
+
+                // Counts repeats in this hold. After 7 ticks at 200 ms (about 1.4 s), the period
+                // drops to 100 ms.
+                backspaceInvokeCount++;
+
+                // Speed Up Repetition
+                if (backspaceInvokeCount > 7)
+                {
+                    backspaceTimer.Change(100, 100);
+                }
             }
 
             Key downKey = list[0] as Key;
             // Sound and event are sent to the UI thread because this callback runs off it and the
-            // handlers touch UI objects.
+            // handlers touch UI objects. A repeat that reaches the UI thread after the key was
+            // released is dropped.
             Dispatcher.BeginInvoke(() => downKey.PlaySound());
 
-            Dispatcher.BeginInvoke(() => KeyUp(downKey, keyArgs));
+            Dispatcher.BeginInvoke(() => { if (isBackspaceOn) KeyUp(downKey, keyArgs); });
         }
 
         /// <summary>
@@ -273,9 +281,8 @@ namespace CyveNor.Arabic.Controls
         private void Key_KeyUp(object sender, KbdEventArgs e)
         {
             isSomeKeyOn = false;
-            // The timer is held only in a local variable, so it may be collected before it fires,
-            // and it is never disposed.
-            Timer bigKeyHdierTimer = new Timer(new TimerCallback(HideBigKey), null, 50, Timeout.Infinite);
+            // The timer is held in a field so it is not collected before it fires.
+            bigKeyHiderTimer = new Timer(new TimerCallback(HideBigKey), null, 50, Timeout.Infinite);
             // Key.button_MouseLeave passes null args when the finger slid off rather than lifted.
             // Then no key is reported, but backspace repeat still stops below.
             if (e != null)
@@ -399,9 +406,9 @@ namespace CyveNor.Arabic.Controls
             {
                 if (backspaceTimer != null)
                 {
-                    // Locks on the timer object itself. The inner null check repeats the outer
-                    // one, since BackSpaceIsOn can clear the field from the timer thread.
-                    lock (backspaceTimer)
+                    // Locks on an object that is never replaced. The inner null check repeats the
+                    // outer one, since BackSpaceIsOn can clear the field from the timer thread.
+                    lock (backspaceTimerLock)
                     {
                         if (backspaceTimer != null)
                         {
@@ -430,8 +437,7 @@ namespace CyveNor.Arabic.Controls
 
         /// <summary>
         /// Replaces the visible rows with the cached rows of the active layout, building and
-        /// caching them on first use. Any exception is discarded, so a failed switch leaves the old
-        /// rows on screen.
+        /// caching them on first use. A failure is passed on, not left behind the old rows.
         /// </summary>
         private void SwitchKeyboardKeys()
         {
@@ -465,14 +471,18 @@ namespace CyveNor.Arabic.Controls
                 }
                 for (int i = 0; i < stackPanel.Children.Count; i++)
                 {
-                    // A panel can have only one parent. Assigning it here throws if the same panel
-                    // is already in another slot, and the exception is discarded.
-                    stackPanel.Children[i] = newPanels[i];
+                    // A panel can have only one parent, so a row the padding above already put in
+                    // its slot is not assigned again.
+                    if (stackPanel.Children[i] != newPanels[i])
+                    {
+                        stackPanel.Children[i] = newPanels[i];
+                    }
                 }
 
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -494,6 +504,8 @@ namespace CyveNor.Arabic.Controls
         private Boolean isBackspaceOn = false;
         private int backspaceInvokeCount = 0;
         private Timer backspaceTimer;
+        private readonly object backspaceTimerLock = new object();
+        private Timer bigKeyHiderTimer;
 
         public void Keyboard__OrientationChanged(object sender, OrientationChangedEventArgs e)
         {

@@ -97,7 +97,10 @@ namespace CyveNor.Arabic.Controls
                         imageName, foregroundColorString.ToString().ToLowerInvariant());
                     bitmap = new BitmapImage();
                     var assembly = GetType().Assembly;
-                    bitmap.SetSource(assembly.GetManifestResourceStream(imageResource));
+                    using (var stream = assembly.GetManifestResourceStream(imageResource))
+                    {
+                        bitmap.SetSource(stream);
+                    }
                 }
 
                 return bitmap;

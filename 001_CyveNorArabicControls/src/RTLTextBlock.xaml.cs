@@ -177,6 +177,8 @@ namespace CyveNor.Arabic.Controls {
 
 			string displayText = StringHelper.ReverseString (line);
 			CurrentTextBlock.Text = displayText;
+			// Blocks left from an earlier wrap are dropped.
+			ClearExtraTextBlocks ();
 		}
 
 		public override void OnApplyTemplate () {
@@ -232,13 +234,13 @@ namespace CyveNor.Arabic.Controls {
 				if (CurrentTextBlock.ActualWidth > MaxLineWidth) {
 					// Starts searching one character before the end so a trailing space on the
 					// word just added is skipped. For "ab cd " the search begins at index 4 and
-					// finds the space at 2.
-					var spaceIndex = displayStringBuilder.ToString ().LastIndexOf (' ', displayStringBuilder.Length - 1 - 1);
+					// finds the space at 2. A single letter is searched from index 0.
+					var spaceIndex = displayStringBuilder.ToString ().LastIndexOf (' ', Math.Max (displayStringBuilder.Length - 1 - 1, 0));
 					if (spaceIndex == -1) {
 						// No space means one word is wider than the line: characters are dropped
-						// from the end until the block fits, and startIndex moves forward by the
-						// kept length.
-						while (CurrentTextBlock.ActualWidth > MaxLineWidth) {
+						// from the end until the block fits, keeping at least one, and startIndex
+						// moves forward by the kept length.
+						while (displayStringBuilder.Length > 1 && CurrentTextBlock.ActualWidth > MaxLineWidth) {
 							displayStringBuilder.Remove (displayStringBuilder.Length - 1, 1);
 							CurrentTextBlock.Text = displayStringBuilder.ToString ();
 						}
@@ -252,9 +254,8 @@ namespace CyveNor.Arabic.Controls {
 					// A line closed by overflow must not also open a paragraph line, or an empty
 					// block would appear.
 					isNewParagraphStart = false;
-					// Always reversed when closing an overflowed line, even with left-to-right
-					// flow.
-					displayText = StringHelper.ReverseString (displayStringBuilder.ToString ());
+					// Reversed only for right-to-left flow, as above.
+					displayText = FlowDirection == FlowDirection.RightToLeft ? StringHelper.ReverseString (displayStringBuilder.ToString ()) : displayStringBuilder.ToString ();
 					CurrentTextBlock.Text = displayText;
 
 					displayStringBuilder = new StringBuilder ();
