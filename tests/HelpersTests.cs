@@ -179,6 +179,13 @@ namespace CyveNor.Tests
             Assert.Equal(new object[] { "Hi", 3, "kept", "kept" }, new object[] { view.Title, view.Likes, view.Source, view.Extra });
         }
 
+        /// <summary>A source that gives at most 300 bytes a read, as a network stream may.</summary>
+        private class TrickleStream : MemoryStream
+        {
+            public TrickleStream(byte[] data) : base(data) { }
+            public override int Read(byte[] buffer, int offset, int count) { return base.Read(buffer, offset, Math.Min(count, 300)); }
+        }
+
         [Fact]
         public void StreamCopyCopiesTheRangeAcrossBuffers()
         {
@@ -186,6 +193,9 @@ namespace CyveNor.Tests
             var range = new MemoryStream();
             range.StreamCopy(new MemoryStream(data), 100, 2100);
             Assert.Equal(data.Skip(100).Take(2100), range.ToArray());
+            var trickled = new MemoryStream();
+            trickled.StreamCopy(new TrickleStream(data), 100, 2100);
+            Assert.Equal(data.Skip(100).Take(2100), trickled.ToArray());
 
             var whole = new MemoryStream();
             new MemoryStream(data).CopyToStream(whole);

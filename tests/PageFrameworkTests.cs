@@ -153,6 +153,20 @@ namespace CyveNor.Tests.FrameworkPages
 
     public class ItemViewModel : ViewModelBase { }
 
+    /// <summary>A page whose view model loads no data, counting the changes it hears of.</summary>
+    public class PlainPage : BasePhonePage
+    {
+        public PlainPage() { DataContext = new ItemViewModel(); }
+        public int Changes { get; private set; }
+        protected override void ViewModelPropertyChanged(object sender, PropertyChangedEventArgs e) { Changes++; }
+    }
+
+    /// <summary>A page whose view model is typed on another repository.</summary>
+    public class OtherRepositoryPage : BasePhonePage
+    {
+        public OtherRepositoryPage() { DataContext = new TypedViewModelBase<IBaseRepository>(new DesignTimeRepository()); }
+    }
+
     /// <summary>
     /// Fresh copies of the libraries, the stand-in and these tests, as a new process has them: no
     /// Application, frame or back stack yet, and no static constructor run.
@@ -319,6 +333,19 @@ namespace CyveNor.Tests.FrameworkPages
         }
 
         [Fact]
+        public void APageWithoutDataLoadingJoinsItsViewModelOnceThoughVisitedAgain()
+        {
+            TestHost.Frame.Navigate(new Uri("/FrameworkPages/PlainPage.xaml", UriKind.Relative));
+            Assert.True(TestHost.PumpUntil(() => TestHost.Frame.Content is PlainPage));
+            var plain = (PlainPage)TestHost.Frame.Content;
+            Assert.True(Open().ViewModel.GoBack());
+            Assert.True(TestHost.PumpUntil(() => TestHost.Frame.Content == plain));
+
+            ((ItemViewModel)plain.DataContext).RaisePropertyChanged("Title");
+            Assert.Equal(1, plain.Changes);
+        }
+
+        [Fact]
         public void BackKeyReachesTheViewModelAndGoingBackCanCancel()
         {
             var home = Open();
@@ -350,9 +377,13 @@ namespace CyveNor.Tests.FrameworkPages
         {
             var home = Open();
             var middle = Open();
+            TestHost.Frame.Navigate(new Uri("/FrameworkPages/OtherRepositoryPage.xaml", UriKind.Relative));
+            Assert.True(TestHost.PumpUntil(() => TestHost.Frame.Content is OtherRepositoryPage));
+            var other = (BasePhonePage)TestHost.Frame.Content;
             Assert.True(Open().ViewModel.GoHome());
             Assert.True(TestHost.PumpUntil(() => TestHost.Frame.Content == home && home.ViewModel.Count("Complete False Collapsed") == 2));
             Assert.True(middle.PageCancelled);
+            Assert.True(other.PageCancelled);
             Assert.Equal(1, middle.ViewModel.Count("Complete False Collapsed"));
 
             var next = Open();

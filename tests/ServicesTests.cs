@@ -190,6 +190,8 @@ namespace CyveNor.Tests
         {
             var file = new RemoteFileInfo { RemoteFileUri = "http://127.0.0.1/" + Guid.NewGuid() };
             Assert.Null(file.OpenFileStream());
+            // With nothing cached there is nothing to delete.
+            file.DeleteCachedFile();
 
             file.PackagedFilePath = "packaged" + Guid.NewGuid() + ".txt";
             var packaged = Path.Combine(AppContext.BaseDirectory, file.PackagedFilePath);
@@ -247,7 +249,7 @@ namespace CyveNor.Tests
             public void GetGreetingAsync()
             {
                 ThreadPool.QueueUserWorkItem(state =>
-                    GetGreetingCompleted(this, new CompletedEventArgs<string>(Error == null ? "hello" : null, Error)));
+                    GetGreetingCompleted?.Invoke(this, new CompletedEventArgs<string>(Error == null ? "hello" : null, Error)));
             }
 
             string IGreetingService.GetGreeting() { return Channel.GetGreeting(); }
@@ -312,6 +314,10 @@ namespace CyveNor.Tests
                 var thrown = Assert.Throws<FaultException>(() => client.Invoke<CompletedEventArgs<string>>(() => client.Proxy.GetGreetingAsync()));
                 Assert.Same(client.Proxy.Error, thrown);
             }
+
+            // A client disposed with no call waiting leaves the next client's call to wait as well.
+            using (var next = new SyncClientBase<GreetingClient, IGreetingService>())
+                Assert.Equal("hello", next.Invoke<CompletedEventArgs<string>>(() => next.Proxy.GetGreetingAsync()).Result);
         }
     }
 }

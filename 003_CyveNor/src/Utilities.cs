@@ -924,20 +924,21 @@ namespace CyveNor
         }      
 
         /// <summary>
-        /// Seeks the source to the offset and copies len bytes through the shared buffer, looping
-        /// while more than one buffer's worth remains.
+        /// Seeks the source to the offset and copies len bytes through the shared buffer, writing
+        /// what each read gives, until len bytes are copied or the source ends.
         /// </summary>
         public static void StreamCopy(this Stream destinationStream, Stream source, int offset, long len)
         {
             source.Seek(offset, SeekOrigin.Begin);
             int sofar = 0;
-            while (sofar + buffer.Length < len)
+            while (sofar < len)
             {
-                sofar += source.Read(buffer, 0, buffer.Length);
-                destinationStream.Write(buffer, 0, buffer.Length);
+                int read = source.Read(buffer, 0, (int)Math.Min(buffer.Length, len - sofar));
+                if (read == 0)
+                    break;
+                sofar += read;
+                destinationStream.Write(buffer, 0, read);
             }
-            sofar = source.Read(buffer, 0, (int)len - sofar);
-            destinationStream.Write(buffer, 0, sofar);
 
         }
         public static string StringArrayToDelimiteredString(this string[] array, string delimiter = ",")

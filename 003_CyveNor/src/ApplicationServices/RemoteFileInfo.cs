@@ -91,7 +91,7 @@ namespace CyveNor.ApplicationServices
             {
                 // Deletion happens only when the file exists, so calling this with nothing cached
                 // does nothing.
-                if (f.FileExists(CachedFile))
+                if (!string.IsNullOrEmpty(CachedFile) && f.FileExists(CachedFile))
                 {
                     f.DeleteFile(CachedFile);
                     CoreSettings.Instance.WriteRemoteFileLastDownloaded(Name, DateTime.MinValue);

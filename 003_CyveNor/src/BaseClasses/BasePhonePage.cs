@@ -24,6 +24,8 @@ namespace CyveNor.BaseClasses
 
         private readonly ManualResetEvent pageHasLoaded = new ManualResetEvent(false);
 
+        private bool viewModelEventsHooked;
+
         private readonly Dictionary<string, IApplicationBarMenuItem> removedApplicationBarItems = new Dictionary<string, IApplicationBarMenuItem>();
 
         // Keep a record of items removed from the Pano or Pivot so we can restore them later
@@ -181,11 +183,12 @@ namespace CyveNor.BaseClasses
 
             IDataLoadingViewModel dataLoadingViewModel;
 
-            // The view model events are hooked only on the first navigation to this page.
-            // IsFirstLoad stays true until LoadViewModel finishes, so a return to the page before
-            // that would attach the handlers a second time.
-            if (this.IsFirstLoad)
+            // The view model events are hooked only on the first navigation to this page, even
+            // when IsFirstLoad is still true because no data was loaded yet.
+            if (!this.viewModelEventsHooked)
             {
+                this.viewModelEventsHooked = true;
+
                 if (vm != null)
                 {
                     vm.StateChanged += this.ViewModelStateChanged;

@@ -96,16 +96,24 @@ namespace CyveNor.BaseClasses
                     DownloadWait.Set();
                 };
 
+                // A signal that Dispose left when no call was waiting is cleared first.
+                DownloadWait.Reset();
                 // Add the generated event handler
                 asyncEvent.AddEventHandler(Proxy, eventHandler);
-                // Invoke the method with the arguments written in the expression
-                method.Invoke(Proxy, methodCallEx.Arguments.Select(a => Expression.Lambda(a).Compile().DynamicInvoke()).ToArray());
-                // This blocks the calling thread until the Completed event fires or Dispose sets
-                // the handle. If the completion is marshalled to the thread that is blocked here,
-                // it never arrives.
-                DownloadWait.WaitOne();
-                // remove the generated event handler
-                asyncEvent.RemoveEventHandler(Proxy, eventHandler);
+                try
+                {
+                    // Invoke the method with the arguments written in the expression
+                    method.Invoke(Proxy, methodCallEx.Arguments.Select(a => Expression.Lambda(a).Compile().DynamicInvoke()).ToArray());
+                    // This blocks the calling thread until the Completed event fires or Dispose sets
+                    // the handle. If the completion is marshalled to the thread that is blocked here,
+                    // it never arrives.
+                    DownloadWait.WaitOne();
+                }
+                finally
+                {
+                    // remove the generated event handler
+                    asyncEvent.RemoveEventHandler(Proxy, eventHandler);
+                }
 
                 // If Dispose released the wait before any completion arrived, asyncResponse is
                 // still null at this point.

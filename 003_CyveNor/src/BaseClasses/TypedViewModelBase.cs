@@ -412,16 +412,17 @@ namespace CyveNor.BaseClasses
         ///     A typed Repository property for the view model.
         /// </summary>
         public TRepository Repository { get; private set; }
+    }
 
+    /// <summary>
+    ///     The singleton behind all attempts to manage the application state at once. It stands
+    ///     outside the generic view model, so view models of every repository type share it.
+    /// </summary>
+    public static class NavigationSingleton
+    {
         /// <summary>
-        ///     The singleton behind all attempts to manage the application state at once.
+        ///     Gets and sets whether the Home button has started or ended.
         /// </summary>
-        public static class NavigationSingleton
-        {
-            /// <summary>
-            ///     Gets and sets whether the Home button has started or ended.
-            /// </summary>
-            public static bool ApplicationIsNavigatingHome { get; set; }
-        }
+        public static bool ApplicationIsNavigatingHome { get; set; }
     }
 }
