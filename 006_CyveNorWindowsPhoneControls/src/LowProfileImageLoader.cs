@@ -170,7 +170,7 @@ namespace CyveNor.WindowsPhone.Controls
                 Queue<PendingCompletion> pendingCompletions = new Queue<PendingCompletion>();
 
                 // process up to WorkItemQuantum new requests
-                for (int i=0; i<requests.Count && i< WorkItemQuantum; i++)
+                for (int i=0; requests.Count > 0 && i< WorkItemQuantum; i++)
                 {
                     PendingRequest pendingRequest = requests.Dequeue();
                     // Absolute URIs come from the cache or the network; relative ones come from
@@ -192,6 +192,10 @@ namespace CyveNor.WindowsPhone.Controls
                                     pendingCompletions.Enqueue(new PendingCompletion(
                                         pendingRequest.Image, pendingRequest.Uri, isoFileStream));
                                     haveStream = true;
+                                }
+                                else
+                                {
+                                    isoFileStream.Dispose();
                                 }
                             } catch
                             {
@@ -225,14 +229,14 @@ namespace CyveNor.WindowsPhone.Controls
                 }
 
                 // Process up to WorkItemQuantum responses
-                for (int i=0; i<responses.Count && i<WorkItemQuantum; i++)
+                for (int i=0; responses.Count > 0 && i<WorkItemQuantum; i++)
                 {
                     IAsyncResult responseResult = responses.Dequeue();
                     ResponseState state = (ResponseState)responseResult.AsyncState;
                     try
                     {
-                        // A WebException from here on drops the response: the image is left as it
-                        // is and nothing is cached.
+                        // A WebException or a failure to write the file from here on drops the
+                        // response: the image is left as it is and nothing is cached.
                         WebResponse webResponse = state.WebRequest.EndGetResponse(responseResult);
                         var uriString = state.Uri.OriginalString;
                         // Each download gets a new GUID-named file, so repeated downloads of one
@@ -254,6 +258,12 @@ namespace CyveNor.WindowsPhone.Controls
                         pendingCompletions.Enqueue(new PendingCompletion(state.Image, state.Uri, finalStream));
                     }
                     catch (WebException)
+                    {
+                    }
+                    catch (IsolatedStorageException)
+                    {
+                    }
+                    catch (IOException)
                     {
                     }
                     Thread.Sleep(1);
