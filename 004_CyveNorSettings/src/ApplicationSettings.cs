@@ -90,6 +90,7 @@ namespace CyveNor.Settings
 					if (IsolatedStorageSettings.ApplicationSettings.Contains(settingKey))
 					{
 						IsolatedStorageSettings.ApplicationSettings.Remove(settingKey);
+						IsolatedStorageSettings.ApplicationSettings.Save();
 					}
 				}
 				catch
