@@ -129,14 +129,18 @@ namespace CyveNor.SocialReader
 		public event EventHandler<ParameterEventArgs<SocialActivity>> SocialFeedLoaded;
 
 		/// <summary>
-		/// Each read builds fresh samples and appends the matching ones to FilteredLists. The lists
-		/// are not cleared, so they keep what earlier reads added.
+		/// Each read builds fresh samples and puts the matching ones in FilteredLists, in place of
+		/// what earlier reads put there.
 		/// </summary>
 		public ObservableCollection<ISocialActivityWrapper> Activities
 		{
 			get
 			{
 				var allActivities = BuildActivities();
+				foreach (var list in FilteredLists)
+				{
+					list.Activities.Clear();
+				}
 				foreach(var item in allActivities)
 				{
 					foreach (var list in FilteredLists)

@@ -40,7 +40,7 @@ namespace CyveNor.SocialReader.Parsers
 						{
 							Id = Utilities.SafeElementValue(a.entry, ns.GetName("guid")),
 							Url = Utilities.SafeElementValue(a.entry, ns.GetName("link")),
-							Title = isArabic + ((a.timeStamp.Length == 0) ? a.title.Substring(5) : a.title),
+							Title = isArabic + ((a.timeStamp.Length == 0 && a.title.Length >= 5) ? a.title.Substring(5) : a.title),
 							Description = a.desc,
 							TimeStamp = SafeParse(GetPartialDate(dateNow, a.timeStamp, a.title))
 						} into actv
