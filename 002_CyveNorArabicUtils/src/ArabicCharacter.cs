@@ -62,7 +62,7 @@ namespace CyveNor.Arabic.Utils
             }
             else
             {
-                DefaultUnicodeCode = KeyCodeHelper.Translate(DefaultChar).Value;
+                DefaultUnicodeCode = code.Value;
             }
 
             Prev = prev;
@@ -173,7 +173,7 @@ namespace CyveNor.Arabic.Utils
         /// <summary>
         /// Tatweel and harakat are returned unshaped through IsSameChar.
         /// </summary>
-        private static int UNDERSCORE = 0x0640;
+        private static int TATWEEL = 0x0640;
 
         /// <summary>
         /// Covers the Arabic block and Presentation Forms-B, so already-shaped glyphs count as
@@ -181,7 +181,7 @@ namespace CyveNor.Arabic.Utils
         /// </summary>
         public static bool IsArabic(char ch) 
         {
-            int code = (int)ch;
+            int code = ch;
 
             if ((code >= 0x0600 && code <= 0x06FF) || //Arabic
                 (code >= 0xFE70 && code <= 0xFEFF)) //Forms-B
@@ -240,7 +240,7 @@ namespace CyveNor.Arabic.Utils
                 return false;
             }
 
-            return arCh.DefaultUnicodeCode == UNDERSCORE || Is7araka(ch);
+            return arCh.DefaultUnicodeCode == TATWEEL || Is7araka(ch);
         }
 
         private static bool Is7araka(Character ch)
@@ -254,7 +254,7 @@ namespace CyveNor.Arabic.Utils
 
             // Range U+064B to U+065F, the combining vowel marks, which are skipped when neighbours
             // are looked for.
-            return arCh.DefaultUnicodeCode >= (int)'\u064B' && arCh.DefaultUnicodeCode < (int)'\u0660';
+            return arCh.DefaultUnicodeCode >= '\u064B' && arCh.DefaultUnicodeCode < '\u0660';
         }
 
         /// <summary>
@@ -275,34 +275,34 @@ namespace CyveNor.Arabic.Utils
         }
 
         /// <summary>
-        /// Despite their names, nextNonSpacing is the preceding letter and prevNonSpacing the
-        /// following one, each found by skipping vowel marks.
+        /// prevNonSpacing is the preceding letter and nextNonSpacing the following one, each found
+        /// by skipping vowel marks.
         /// </summary>
         public override string DisplayChar
         {            
             get 
             {
-                Character nextNonSpacing = Prev;
-
-                while (nextNonSpacing != null && Is7araka(nextNonSpacing))
-                {
-                    nextNonSpacing = nextNonSpacing.Prev;
-                }
-
-                Character prevNonSpacing = Next;
+                Character prevNonSpacing = Prev;
 
                 while (prevNonSpacing != null && Is7araka(prevNonSpacing))
                 {
-                    prevNonSpacing = prevNonSpacing.Next;
+                    prevNonSpacing = prevNonSpacing.Prev;
                 }
 
-                // connected means this letter joins the one before it; connectedPrev means it
-                // joins the one after.
-                bool connected = CanConnectToPrevChar(DefaultChar) &&
-                    nextNonSpacing != null && CanConnectToNextChar(nextNonSpacing.DefaultChar);
+                Character nextNonSpacing = Next;
 
-                bool connectedPrev = CanConnectToNextChar(DefaultChar) &&
-                    prevNonSpacing != null && CanConnectToPrevChar(prevNonSpacing.DefaultChar);
+                while (nextNonSpacing != null && Is7araka(nextNonSpacing))
+                {
+                    nextNonSpacing = nextNonSpacing.Next;
+                }
+
+                // connectedToPrev means this letter joins the one before it; connectedToNext means
+                // it joins the one after.
+                bool connectedToPrev = CanConnectToPrevChar(DefaultChar) &&
+                    prevNonSpacing != null && CanConnectToNextChar(prevNonSpacing.DefaultChar);
+
+                bool connectedToNext = CanConnectToNextChar(DefaultChar) &&
+                    nextNonSpacing != null && CanConnectToPrevChar(nextNonSpacing.DefaultChar);
 
                 int offset = 0;
 
@@ -311,7 +311,7 @@ namespace CyveNor.Arabic.Utils
                 // vowel marks.
                 if (IsLam(this) && IsAlf(Next))
                 {                    
-                    offset = connected ? 1 : 0;
+                    offset = connectedToPrev ? 1 : 0;
 
                     int alfIndex = GetAlfIndex(Next);
 
@@ -333,15 +333,15 @@ namespace CyveNor.Arabic.Utils
                 
                 // Offsets follow the Forms-B layout of isolated, final, initial, medial: for
                 // example 0xFE91 plus 3 gives 0xFE94 when joined on both sides.
-                if (connectedPrev && connected != false)
+                if (connectedToNext && connectedToPrev)
                 {                    
                     offset = 3;
                 }
-                else if (connectedPrev)
+                else if (connectedToNext)
                 {                    
                     offset = 2;
                 }
-                else if (connected)
+                else if (connectedToPrev)
                 {                    
                     offset = 1;
                 }                   

@@ -33,7 +33,7 @@ namespace CyveNor.Arabic.Utils
         {
             // Every Key element is read, whatever its Lang, so codes for all languages share these
             // maps.
-            var keys = document.Descendants("Key").Select(key => key);
+            var keys = document.Descendants("Key");
 
             Regex regex = new Regex(@"\\[uU]([0-9A-F]{4})");
 

@@ -28,13 +28,13 @@ namespace CyveNor.Arabic.Utils
                 return null;
             }
 
-            int wordIdx = text.IndexOfAny(chars, startIdx);            
+            int separatorIdx = text.IndexOfAny(chars, startIdx);            
                         
             string word = null;
-            if (wordIdx != -1)
+            if (separatorIdx != -1)
             {
-                newIdx = wordIdx + 1;
-                word = text.Substring(startIdx, wordIdx - startIdx + 1);
+                newIdx = separatorIdx + 1;
+                word = text.Substring(startIdx, separatorIdx - startIdx + 1);
             }
             else
             {
@@ -42,7 +42,7 @@ namespace CyveNor.Arabic.Utils
                 word = text.Substring(startIdx);
             }
 
-            return word.ToString();
+            return word;
         }
 
         /// <summary>
