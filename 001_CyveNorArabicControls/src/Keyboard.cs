@@ -490,12 +490,12 @@ namespace CyveNor.Arabic.Controls
         /// This is called when the orientation changes. It will update all keyboard layouts except the active one.
         /// </summary>
         /// <param name="notifyUI"></param>
-        private void UpdateKeyboardLayouts(Object notifyUI)
+        private void UpdateKeyboardLayouts(bool notifyUI)
         {
             foreach (KeyboardLayout kl in SIP.Instance.Layouts.Values)
             {
                 if (kl != SIP.Instance.ActiveLayout)
-                    kl.Update((Boolean)notifyUI);
+                    kl.Update(notifyUI);
             }
         }
 

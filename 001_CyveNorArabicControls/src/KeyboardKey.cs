@@ -13,7 +13,7 @@ namespace CyveNor.Arabic.Controls
     {
         private double _imageOffset;
         private double _textOffset;
-        private ForegroundColors foregroundColorString;
+        private ForegroundColors foregroundColor;
         private double height;
         private double horizontalHeight;
         private double horizontalWidth;
@@ -43,11 +43,11 @@ namespace CyveNor.Arabic.Controls
             // SwitchColors.
             if (ApplicationGlobals.IsDarkTheme)
             {
-                foregroundColorString = ForegroundColors.White;
+                foregroundColor = ForegroundColors.White;
             }
             else
             {
-                foregroundColorString = ForegroundColors.Black;
+                foregroundColor = ForegroundColors.Black;
             }
         }
 
@@ -94,7 +94,7 @@ namespace CyveNor.Arabic.Controls
                 if (HasImage)
                 {
                     string imageResource = string.Format("CyveNor.Arabic.Controls.Images.{0}_{1}.png",
-                        imageName, foregroundColorString.ToString().ToLowerInvariant());
+                        imageName, foregroundColor.ToString().ToLowerInvariant());
                     bitmap = new BitmapImage();
                     var assembly = GetType().Assembly;
                     using (var stream = assembly.GetManifestResourceStream(imageResource))
@@ -157,15 +157,15 @@ namespace CyveNor.Arabic.Controls
         {
             if (HasImage)
             {
-                switch (foregroundColorString)
+                switch (foregroundColor)
                 {
                     case ForegroundColors.White:
-                        foregroundColorString = ForegroundColors.Black;
+                        foregroundColor = ForegroundColors.Black;
                         ImageSource = null;
                         break;
 
                     case ForegroundColors.Black:
-                        foregroundColorString = ForegroundColors.White;
+                        foregroundColor = ForegroundColors.White;
                         ImageSource = null;
                         break;
                 }

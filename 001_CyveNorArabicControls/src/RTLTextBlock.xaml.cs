@@ -187,7 +187,7 @@ namespace CyveNor.Arabic.Controls {
 
 		public void ResetTextData () {
 			// An empty text takes the no-wrap path, so it always ends in one blank block.
-			if (TextWrapping == TextWrapping.Wrap && !string.IsNullOrEmpty ((string)InternalText)) {
+			if (TextWrapping == TextWrapping.Wrap && !string.IsNullOrEmpty (InternalText)) {
 				WrapText ();
 			}
 			else {

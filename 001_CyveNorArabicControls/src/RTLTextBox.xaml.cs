@@ -81,13 +81,8 @@ namespace CyveNor.Arabic.Controls
         {
             get
             {
-                if (FlowDirection == FlowDirection.RightToLeft)
-                {
-                    // Both flow directions return the same stored text.
-                    return (string)internalTextBlock.InternalText;
-                }
-
-                return (string)internalTextBlock.InternalText;
+                // Both flow directions return the same stored text.
+                return internalTextBlock.InternalText;
             }
         }
 
@@ -171,7 +166,7 @@ namespace CyveNor.Arabic.Controls
         }
 
 
-        private void InitializeCurser()
+        private void InitializeCursor()
         {
             // The cursor moves right from its start for left-to-right text and left for
             // right-to-left text.
@@ -191,9 +186,9 @@ namespace CyveNor.Arabic.Controls
         {
             if (e != null)
             {
-                // Return key code 13 is dropped unless AcceptsReturn is set; every other code is
+                // The return key code is dropped unless AcceptsReturn is set; every other code is
                 // translated and appended.
-                if (e.PlatformkeyCode != 13 || AcceptsReturn)
+                if (e.PlatformkeyCode != Character.ENTER || AcceptsReturn)
                 {
 
                     var text = KeyCodeHelper.Translate(e.PlatformkeyCode);
@@ -256,7 +251,7 @@ namespace CyveNor.Arabic.Controls
             CursorHeight = FontSize;
             ForegroundColor = Color.FromArgb(0xFF, 0x00, 0x00, 0x00);
             internalTextBlock.FlowDirection = FlowDirection;
-            InitializeCurser();
+            InitializeCursor();
             InitializeInternalText();
             Update();
             // The control starts unfocused, so the keyboard handler is not attached until
@@ -279,7 +274,7 @@ namespace CyveNor.Arabic.Controls
         {
             // Cursor start and text width both depend on Width, so they are recalculated whenever
             // the size changes.
-            InitializeCurser();
+            InitializeCursor();
             InitializeInternalText();
             Update();
         }

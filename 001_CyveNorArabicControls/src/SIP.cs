@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Media;
 using System.Xml.Linq;
+using CyveNor.Arabic.Utils;
 
 namespace CyveNor.Arabic.Controls
 {
@@ -134,7 +135,7 @@ namespace CyveNor.Arabic.Controls
 
         internal bool IsBackspace(KeyboardKey key)
         {
-            return key.PlatformkeyCode == 8;
+            return key.PlatformkeyCode == Character.BACKSPACE;
         }
 
         internal bool IsSpacebar(KeyboardKey key)
