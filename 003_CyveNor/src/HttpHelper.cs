@@ -131,7 +131,7 @@ namespace CyveNor
         public static void Request(Uri host, HttpMethod method, IDictionary<string, string> headers, string contentType, string accept, object requestObject, Action<Stream, object> streamCallback, Action<object, object> callback, Action<Exception, object> errorCallback, Action<object> completedCallback, object state = null)
         {
             // Create needed wrapper parameter and load it with the callback function
-            HttpWrapper hW = new HttpWrapper
+            HttpWrapper wrapper = new HttpWrapper
             {
                 StreamCallback = streamCallback,
                 Callback = callback,
@@ -160,18 +160,18 @@ namespace CyveNor
                         request.Headers[header.Key] = header.Value;
                 }
                 // Update the wrapper with the request and start process
-                hW.Request = request;
+                wrapper.Request = request;
                 // Only non-GET requests open a request stream, so contentType and requestObject
                 // are not used for GET.
                 if (method != HttpMethod.GET)
                 {
                     request.ContentType = contentType;
                     // state travels as AsyncState so it reaches every callback unchanged.
-                    request.BeginGetRequestStream(hW.CompleteGetRequestStream, state);
+                    request.BeginGetRequestStream(wrapper.CompleteGetRequestStream, state);
                 }
                 else
                 {
-                    request.BeginGetResponse(hW.CompleteGetResponse, state);
+                    request.BeginGetResponse(wrapper.CompleteGetResponse, state);
                 }
             }
             catch (Exception e)

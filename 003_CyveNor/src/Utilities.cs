@@ -690,19 +690,19 @@ namespace CyveNor
 
         public static void Navigate(this ViewModelBase view, Uri destination)
         {
-            Action action = null;
+            Action action;
 
             // Page view models raise their own navigate request instead of touching the frame
             // directly.
-            var viewModelBase = view as IPageViewModel;
-            if (viewModelBase != null) 
+            var pageViewModel = view as IPageViewModel;
+            if (pageViewModel != null) 
             {
-                viewModelBase.RaiseNavigate(destination);
+                pageViewModel.RaiseNavigate(destination);
                 return;
             }
             else
             {
-                action = action ?? (() => 
+                action = (() => 
                 {
                     var frame = Application.Current.RootVisual as PhoneApplicationFrame;
                     frame.Navigate(destination);

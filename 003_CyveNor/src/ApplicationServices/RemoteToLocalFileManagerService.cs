@@ -21,7 +21,7 @@ namespace CyveNor.ApplicationServices
         /// This lock guards the cancel flag and the paired settings writes that map a remote file
         /// to its cache file and record when it was downloaded.
         /// </summary>
-        private readonly object fileAccesLockObject = new object();
+        private readonly object fileAccessLockObject = new object();
 
         /// <summary>
         /// Initializes a new instance of the <see cref="RemoteToLocalFileManagerService"/> class.
@@ -75,7 +75,7 @@ namespace CyveNor.ApplicationServices
         /// </summary>
         public void StopService()
         {
-            lock (fileAccesLockObject)
+            lock (fileAccessLockObject)
             {
                 CancelUpdate = true;
             }
@@ -96,14 +96,14 @@ namespace CyveNor.ApplicationServices
             {
                 // This is the cut-off time; for example, with a 24-hour period, a file last
                 // downloaded within the past 24 hours is skipped; with -1, any download at all.
-                var timeBetweenUpdates = file.UpdatePeriodInHours == -1 ? DateTime.MinValue.AddTicks(1) : DateTime.Now.AddHours(-file.UpdatePeriodInHours);
+                var updateCutOff = file.UpdatePeriodInHours == -1 ? DateTime.MinValue.AddTicks(1) : DateTime.Now.AddHours(-file.UpdatePeriodInHours);
 
                 // A file that has never been downloaded reads back as whatever default
                 // RetrieveSetting returns, which decides whether it passes the age check.
                 var fileLastUpdated = CoreSettings.Instance.RetrieveRemoteFileLastDownloaded(file.Name);
 
                 //We should not update this file yet, skip
-                if (fileLastUpdated >= timeBetweenUpdates)
+                if (fileLastUpdated >= updateCutOff)
                     continue;
 
                 //Retrieve the file from our remote location
@@ -140,29 +140,29 @@ namespace CyveNor.ApplicationServices
                                 //We are done, save the file to isolated storage
                                 if (data != null)
                                 {
-                                    using (var rep = request.EndGetResponse(result))
+                                    using (var response = request.EndGetResponse(result))
                                     {
                                         // If it went ok, then save it to local storage
-                                        using (var file_stream = rep.GetResponseStream())
+                                        using (var responseStream = response.GetResponseStream())
                                         {
                                             using (var isolatedStorage = IsolatedStorageFile.GetUserStoreForApplication())
                                             {
                                                 // Save the cached version of the file to a new filename , it's considered orphaned if we were replacing it,
                                                 // we want to keep the file currently in use if we are canceled
-                                                var fileName = "__Cached__" + Guid.NewGuid() + data.Name;
+                                                var fileName = RemoteFileInfo.LocalFilePrefix + Guid.NewGuid() + data.Name;
                                                 // CreateNew with a name built from a GUID never
                                                 // overwrites the cache file currently in use, so a
                                                 // failed download leaves the old copy intact.
                                                 using (var cachedFile = isolatedStorage.OpenFile(fileName, FileMode.CreateNew, FileAccess.Write))
                                                 {
-                                                    Utilities.CopyToStream(file_stream, cachedFile);
+                                                    Utilities.CopyToStream(responseStream, cachedFile);
                                                 }
                                                 // Retrieve this, before we update
                                                 var orphanedFile = data.CachedFile;
                                                 // The path mapping and the timestamp are written
                                                 // together under the lock, so StopService cannot set
                                                 // the cancel flag between the two writes.
-                                                lock (fileAccesLockObject)
+                                                lock (fileAccessLockObject)
                                                 {
                                                     // We will remember which local file cache it's
                                                     CoreSettings.Instance.WriteLocalFilePathForRemoteFile(data.RemoteFileUri, fileName);

@@ -122,7 +122,7 @@ namespace CyveNor.BaseClasses
         /// <summary>
         /// Called from the view model's HidePanoramaOrPivotItem event handler.
         /// </summary>
-        private void HidePanoramOrPivotItem(object sender, ParameterEventArgs<string> e)
+        private void HidePanoramaOrPivotItem(object sender, ParameterEventArgs<string> e)
         {
             this.DoThreadSafeAction(
                 () =>
@@ -223,7 +223,7 @@ namespace CyveNor.BaseClasses
                     // throw.
                     this.panoOrPivot = this.FindName(panoOrPivotVm.ControlName) as ItemsControl;
 
-                    panoOrPivotVm.HidePanoramaOrPivotItem += this.HidePanoramOrPivotItem;
+                    panoOrPivotVm.HidePanoramaOrPivotItem += this.HidePanoramaOrPivotItem;
                     panoOrPivotVm.ShowPanoramaOrPivotItem += this.ShowPanoramaOrPivotItem;
                 }
             }

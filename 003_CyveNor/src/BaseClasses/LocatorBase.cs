@@ -35,7 +35,7 @@ namespace CyveNor.BaseClasses
         {
             // Requires T to have a public constructor taking the repository; otherwise Activator
             // throws.
-            return Activator.CreateInstance(typeof(T), Repository) as ViewModelBase as T;
+            return Activator.CreateInstance(typeof(T), Repository) as T;
         }
     }
 }

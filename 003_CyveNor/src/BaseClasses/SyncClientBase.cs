@@ -78,9 +78,9 @@ namespace CyveNor.BaseClasses
             MethodInfo method = methodCallEx.Method;
 
             // derive the name of the completed event, by replacing the Async suffix with Completed 
-            string eventHandlerTypeName = method.Name.Replace(AsyncMethodSuffix, EventHandlerSuffix);
-            // Get the EvenInfo for the named event on the type
-            EventInfo asyncEvent = Proxy.GetType().GetEvent(eventHandlerTypeName);
+            string completedEventName = method.Name.Replace(AsyncMethodSuffix, EventHandlerSuffix);
+            // Get the EventInfo for the named event on the type
+            EventInfo asyncEvent = Proxy.GetType().GetEvent(completedEventName);
 
             // The handler below sets this variable before it signals, so it holds the event args
             // once the wait returns.
