@@ -43,7 +43,7 @@ namespace CyveNor.SocialReader
         public string DisplayMode
         {
             // The string form is the enum member name. Setting DisplayMode replaces Mode.
-            get { return ((DisplayModeOptions)Mode).ToString(); }
+            get { return Mode.ToString(); }
             set { Mode = value.EnumParse<DisplayModeOptions>(); }
         }
 

@@ -20,20 +20,17 @@ namespace CyveNor.SocialReader.Parsers
       var activities = from entry in root.Descendants(ns.GetName("entry"))
                        let title = Utilities.SafeElementValue(entry, ns.GetName("title"))
                        let content = Utilities.SafeElementValue(entry, ns.GetName("content"))
-                       select new
+                       // Always builds a plain SocialActivity, whatever TSocialActivity is.
+                       select new SocialActivity
                        {
-                         // Always builds a plain SocialActivity, whatever TSocialActivity is.
-                         local = new SocialActivity
-                         {
-                           Id = Utilities.SafeElementValue(entry, ns.GetName("id")),
-                           Url = Utilities.SafeAttributeValue(entry.Element(ns.GetName("link")), "href"),
-                           Title = title,
-                           Description = content,
-                           TimeStamp = SafeParse(Utilities.SafeElementValue(entry, ns.GetName("updated")))
-                         }
+                         Id = Utilities.SafeElementValue(entry, ns.GetName("id")),
+                         Url = Utilities.SafeAttributeValue(entry.Element(ns.GetName("link")), "href"),
+                         Title = title,
+                         Description = content,
+                         TimeStamp = SafeParse(Utilities.SafeElementValue(entry, ns.GetName("updated")))
                        };
 
-      return activities.Select(a => a.local);
+      return activities;
     }
   }
 }

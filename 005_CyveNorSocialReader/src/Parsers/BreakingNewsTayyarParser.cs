@@ -29,24 +29,16 @@ namespace CyveNor.SocialReader.Parsers
 						let title = Utilities.SafeElementValue(entry, ns.GetName("title"))
 						let desc = isArabic + Utilities.SafeElementValue(entry, ns.GetName("description"))
 						let timeStamp = Utilities.SafeElementValue(entry, ns.GetName("pubDate"))
-						select new
-								{
-									entry,
-									desc,
-									timeStamp,
-									title
-								} into a
 						select new SocialActivity()
 						{
-							Id = Utilities.SafeElementValue(a.entry, ns.GetName("guid")),
-							Url = Utilities.SafeElementValue(a.entry, ns.GetName("link")),
-							Title = isArabic + ((a.timeStamp.Length == 0 && a.title.Length >= 5) ? a.title.Substring(5) : a.title),
-							Description = a.desc,
-							TimeStamp = SafeParse(GetPartialDate(dateNow, a.timeStamp, a.title))
-						} into actv
-						select actv;
+							Id = Utilities.SafeElementValue(entry, ns.GetName("guid")),
+							Url = Utilities.SafeElementValue(entry, ns.GetName("link")),
+							Title = isArabic + ((timeStamp.Length == 0 && title.Length >= 5) ? title.Substring(5) : title),
+							Description = desc,
+							TimeStamp = SafeParse(GetPartialDate(dateNow, timeStamp, title))
+						};
 			
-			return query.OfType<SocialActivity>();
+			return query;
 		}
 
 		/// <summary>

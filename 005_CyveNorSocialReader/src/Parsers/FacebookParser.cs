@@ -71,12 +71,12 @@ namespace CyveNor.SocialReader.Parsers
 			{
 				return null;
 			}
-			var nameValueAdept = picture.Split(new [] { '=', '&' });
-			for (int i = 0; i < nameValueAdept.Length; i++)
+			var nameValueParts = picture.Split(new [] { '=', '&' });
+			for (int i = 0; i < nameValueParts.Length; i++)
 			{
-				if (nameValueAdept[i] == "url")
+				if (nameValueParts[i] == "url")
 				{
-					var url = nameValueAdept[i + 1];
+					var url = nameValueParts[i + 1];
 					return HttpUtility.UrlDecode(url);
 				}
 			}

@@ -61,17 +61,17 @@ namespace CyveNor.SocialReader.Parsers
 
             // The whole stream is read here, but the items are only built when the result is
             // enumerated.
-            XElement x = XElement.Load(activityStream);
+            XElement root = XElement.Load(activityStream);
 
             // The empty namespace only matches elements without a namespace, as in plain RSS
             // "item" elements.
             XNamespace ns = XNamespace.Get("");
 
-            var itemCollection = from entry in x.Descendants(ns.GetName("item"))
+            var itemCollection = from entry in root.Descendants(ns.GetName("item"))
                                  let title = Utilities.SafeElementValue(entry, ns.GetName("title"))
                                  let description = isArabic + Utilities.SafeElementValue(entry, ns.GetName("description"))
                                  let timeStamp = Utilities.SafeElementValue(entry, ns.GetName("pubDate"))
-                                 let local = new SocialActivity
+                                 select new SocialActivity
                                  {
                                      Id = Utilities.SafeElementValue(entry, ns.GetName("guid")),
                                      Url = Utilities.SafeElementValue(entry, ns.GetName("link")),
@@ -80,10 +80,9 @@ namespace CyveNor.SocialReader.Parsers
                                      TimeStamp = BaseParser.SafeParse(timeStamp),
                                      Author = Utilities.SafeElementValue(entry, ns.GetName("author")),
                                      Enclosures = ParseEnclosures(entry)
-                                 }
-                                 select local;
+                                 };
 
-            return itemCollection.OfType<SocialActivity>();
+            return itemCollection;
         }
 
         /// <summary>
@@ -91,14 +90,14 @@ namespace CyveNor.SocialReader.Parsers
         /// </summary>
         private static Enclosure[] ParseEnclosures(XElement entry)
         {
-            return entry.Elements("enclosure")
-                .Select(enc => new {enc, type = ParseEnclosureType(Utilities.SafeAttributeValue(enc, "type"))})
-                .Select(x => new {x, url = Utilities.SafeAttributeValue(x.enc, "url")})
-                .Where(x => !string.IsNullOrEmpty(x.url) && x.x.type != EnclosureOptions.None)
-                .Select(x => new Enclosure
+            return (from enc in entry.Elements("enclosure")
+                    let type = ParseEnclosureType(Utilities.SafeAttributeValue(enc, "type"))
+                    let url = Utilities.SafeAttributeValue(enc, "url")
+                    where !string.IsNullOrEmpty(url) && type != EnclosureOptions.None
+                    select new Enclosure
                     {
-                        Type = x.x.type,
-                        Url = x.url,
+                        Type = type,
+                        Url = url,
                     }).ToArray();
         }
 

@@ -16,10 +16,10 @@ namespace CyveNor.SocialReader.Parsers
 
     public override IEnumerable<SocialActivity> Parse(SocialSource source, Stream activityStream)
     {
-      string IsArabic = string.Empty;
+      string isArabic = string.Empty;
       if (source.IsArabic)
       {
-        IsArabic = TayyarParser<TSocialActivity>.isArabicTag;
+        isArabic = isArabicTag;
       }
 
       // Today's UTC date at midnight, used as the base when an item has no pubDate.
@@ -29,23 +29,20 @@ namespace CyveNor.SocialReader.Parsers
 
       var activities = from item in root.Descendants(ns.GetName("item"))
                        let title = Utilities.SafeElementValue(item, ns.GetName("title"))
-                       let description = IsArabic + Utilities.SafeElementValue(item, ns.GetName("description"))
+                       let description = isArabic + Utilities.SafeElementValue(item, ns.GetName("description"))
                        let timeStamp = Utilities.SafeElementValue(item, ns.GetName("pubDate"))
-                       select new
+                       // Always builds a plain SocialActivity, whatever TSocialActivity is.
+                       select new SocialActivity
                        {
-                         // Always builds a plain SocialActivity, whatever TSocialActivity is.
-                         local = new SocialActivity
-                         {
-                           Id = Utilities.SafeElementValue(item, ns.GetName("guid")),
-                           Url = Utilities.SafeElementValue(item, ns.GetName("link")),
-                           Title = IsArabic + (timeStamp.Length.Equals(0) ? title : title),
-                           Description = description,
-                           TimeStamp = SafeParse(GetPartialDate(dateNow, timeStamp, title)),
-                           Author = Utilities.SafeElementValue(item, ns.GetName("author"))
-                         }
+                         Id = Utilities.SafeElementValue(item, ns.GetName("guid")),
+                         Url = Utilities.SafeElementValue(item, ns.GetName("link")),
+                         Title = isArabic + title,
+                         Description = description,
+                         TimeStamp = SafeParse(GetPartialDate(dateNow, timeStamp, title)),
+                         Author = Utilities.SafeElementValue(item, ns.GetName("author"))
                        };
 
-      return activities.Select(a => a.local);
+      return activities;
     }
 
     /// <summary>

@@ -15,7 +15,7 @@ namespace CyveNor.SocialReader.Parsers
       var ns = XNamespace.Get("http://www.w3.org/2005/Atom");
 
       // ToArray takes a snapshot of the links before settings are written during the loop.
-      foreach (XElement link in root.Descendants(ns.GetName("link")).Select(link => link).ToArray())
+      foreach (XElement link in root.Descendants(ns.GetName("link")).ToArray())
       {
         string linkRel = Utilities.SafeAttributeValue(link, "rel");
 

@@ -9,7 +9,7 @@ namespace CyveNor.SocialReader.SourceUrls
         {
             // RSS has no further pages, so asking for more gives null. Otherwise the Id is the
             // address.
-            if (more == true) return null;
+            if (more) return null;
             return source.Id;
         }
     }
