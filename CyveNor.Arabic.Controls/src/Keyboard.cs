@@ -441,48 +441,40 @@ namespace CyveNor.Arabic.Controls
         /// </summary>
         private void SwitchKeyboardKeys()
         {
-            try
+            if (!layouts.ContainsKey(SIP.Instance.ActiveLayout.Id))
             {
-                if (!layouts.ContainsKey(SIP.Instance.ActiveLayout.Id))
-                {
-                    InitializeLayout(SIP.Instance.ActiveLayout);
-                }
-
-
-                IList<StackPanel> newPanels = layouts[SIP.Instance.ActiveLayout.Id];
-                // The rows are padded to the new count, then trimmed, then every slot is
-                // overwritten. For example, going from 4 rows to 5 adds new row 5, then sets slots
-                // 0 to 4.
-                while (newPanels.Count > stackPanel.Children.Count)
-                {
-                    int missing = newPanels.Count - stackPanel.Children.Count;
-                    for (int i = 0; i < missing; i++)
-                    {
-                        stackPanel.Children.Add(newPanels[stackPanel.Children.Count]);
-                    }
-                }
-
-                while (newPanels.Count < stackPanel.Children.Count)
-                {
-                    for (int i = 0; i < stackPanel.Children.Count - newPanels.Count; i++)
-                    {
-                        stackPanel.Children.RemoveAt(stackPanel.Children.Count - 1);
-                    }
-                }
-                for (int i = 0; i < stackPanel.Children.Count; i++)
-                {
-                    // A panel can have only one parent, so a row the padding above already put in
-                    // its slot is not assigned again.
-                    if (stackPanel.Children[i] != newPanels[i])
-                    {
-                        stackPanel.Children[i] = newPanels[i];
-                    }
-                }
-
+                InitializeLayout(SIP.Instance.ActiveLayout);
             }
-            catch (Exception)
+
+
+            IList<StackPanel> newPanels = layouts[SIP.Instance.ActiveLayout.Id];
+            // The rows are padded to the new count, then trimmed, then every slot is
+            // overwritten. For example, going from 4 rows to 5 adds new row 5, then sets slots
+            // 0 to 4.
+            while (newPanels.Count > stackPanel.Children.Count)
             {
-                throw;
+                int missing = newPanels.Count - stackPanel.Children.Count;
+                for (int i = 0; i < missing; i++)
+                {
+                    stackPanel.Children.Add(newPanels[stackPanel.Children.Count]);
+                }
+            }
+
+            while (newPanels.Count < stackPanel.Children.Count)
+            {
+                for (int i = 0; i < stackPanel.Children.Count - newPanels.Count; i++)
+                {
+                    stackPanel.Children.RemoveAt(stackPanel.Children.Count - 1);
+                }
+            }
+            for (int i = 0; i < stackPanel.Children.Count; i++)
+            {
+                // A panel can have only one parent, so a row the padding above already put in
+                // its slot is not assigned again.
+                if (stackPanel.Children[i] != newPanels[i])
+                {
+                    stackPanel.Children[i] = newPanels[i];
+                }
             }
         }
 
