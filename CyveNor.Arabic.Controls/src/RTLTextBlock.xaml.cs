@@ -205,6 +205,13 @@ namespace CyveNor.Arabic.Controls {
 		}
 
 		/// <summary>
+		/// A wrapped line as shown: reversed only for right-to-left flow.
+		/// </summary>
+		private string DisplayLine (string line) {
+			return FlowDirection == FlowDirection.RightToLeft ? StringHelper.ReverseString (line) : line;
+		}
+
+		/// <summary>
 		/// This method wraps the text according to the specifead maximum line width
 		/// and starts preshaping all the text except the last line.
 		/// </summary>
@@ -226,7 +233,7 @@ namespace CyveNor.Arabic.Controls {
 				}
 				displayStringBuilder.Append (word);
 
-				string displayText = FlowDirection == FlowDirection.RightToLeft ? StringHelper.ReverseString (displayStringBuilder.ToString ()) : displayStringBuilder.ToString ();
+				string displayText = DisplayLine (displayStringBuilder.ToString ());
 				CurrentTextBlock.Text = displayText;
 
 				// ActualWidth is read right after setting Text, so each appended word is measured
@@ -254,8 +261,7 @@ namespace CyveNor.Arabic.Controls {
 					// A line closed by overflow must not also open a paragraph line, or an empty
 					// block would appear.
 					isNewParagraphStart = false;
-					// Reversed only for right-to-left flow, as above.
-					displayText = FlowDirection == FlowDirection.RightToLeft ? StringHelper.ReverseString (displayStringBuilder.ToString ()) : displayStringBuilder.ToString ();
+					displayText = DisplayLine (displayStringBuilder.ToString ());
 					CurrentTextBlock.Text = displayText;
 
 					displayStringBuilder = new StringBuilder ();
