@@ -268,14 +268,15 @@ namespace CyveNor.Tests
                 Lines(200, "\u062F\u062F\u062F\u062F\u062F \u0631\u0631\u0631\u0631\u0631 \u0632\u0632\u0632\u0632\u0632 \u0648\u0648\u0648\u0648\u0648\r\u0630\u0630\u0630\u0630\u0630"));
 
             // Left to right, a line closed at the width reads in the same order as the others.
+            string fourWords = "\u062F\u062F\u062F\u062F\u062F \u0631\u0631\u0631\u0631\u0631 \u0632\u0632\u0632\u0632\u0632 \u0648\u0648\u0648\u0648\u0648";
             var block = new RTLTextBlock { Width = 200, FlowDirection = FlowDirection.LeftToRight };
-            block.Text = "\u062F\u062F\u062F\u062F\u062F \u0631\u0631\u0631\u0631\u0631 \u0632\u0632\u0632\u0632\u0632 \u0648\u0648\u0648\u0648\u0648";
+            block.Text = fourWords;
             Assert.Equal(new[] { dal + " " + reh + " " + zain, new string('\uFEED', 5) }, Lines(block));
 
             // Emptied, or no longer wrapped, the text takes one block again.
             block.Text = string.Empty;
             Assert.Equal(new[] { string.Empty }, Lines(block));
-            block.Text = "\u062F\u062F\u062F\u062F\u062F \u0631\u0631\u0631\u0631\u0631 \u0632\u0632\u0632\u0632\u0632 \u0648\u0648\u0648\u0648\u0648";
+            block.Text = fourWords;
             block.TextWrapping = TextWrapping.NoWrap;
             Assert.Single(Lines(block));
         }
